@@ -20,7 +20,6 @@ using Serilog;
 using ActivityCompat = AndroidX.Core.App.ActivityCompat;
 
 using ContextCompat = AndroidX.Core.Content.ContextCompat;
-using System.Diagnostics;
 using AndroidPlayer.Helper;
 using AndroidX.Core.Content;
 using MediaManager.Player;
@@ -229,7 +228,7 @@ namespace AndroidPlayer.Activities
 
             try
             {
-                await DownloadService.DownloadPresentationData(presentationData);
+                await Players.Shared.DownloadService.DownloadPresentationData(presentationData);
 
                 // The old storyboard is cleared before the new one is built, so only one set of
                 // animations runs on root.

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using Android.App;
 using Android.Content.Res;
 using Android.OS;
@@ -7,7 +6,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using AndroidPlayer.Helper;
-using AndroidPlayer.Pool.Pools;
+using static AndroidPlayer.Pool.Pools;
 using ZenraTix.DS.Droid.Common.Controls;
 using Newtonsoft.Json;
 using Players.Shared;

@@ -11,7 +11,7 @@ using Android.Views.Animations;
 using Android.Widget;
 using AndroidPlayer.Helper;
 using AndroidPlayer.Pool;
-using AndroidPlayer.Pool.Pools;
+using static AndroidPlayer.Pool.Pools;
 using ZenraTix.DS.Droid.Common.Controls;
 using Newtonsoft.Json;
 using Players.Shared;
@@ -200,8 +200,8 @@ namespace AndroidPlayer.Activities
                     // Remaining time is bytes left divided by average speed. For example, 40 MB
                     // left at 2 MB/s gives 20 s.
                     var remaining = (progress.TotalSize - progress.DownloadedSize) / (progress.DownloadedSize / seconds);
-                    progressInfoTextView2.Text = $"({FormattingHelpers.FormatSize(progress.DownloadedSize)}/{FormattingHelpers.FormatSize(progress.TotalSize)}){System.Environment.NewLine}" +
-                                                 $"speed {FormattingHelpers.FormatSize(bytesPerSecond)}/s{System.Environment.NewLine}" +
+                    progressInfoTextView2.Text = $"({CacheService.FormatFileSize(progress.DownloadedSize)}/{CacheService.FormatFileSize(progress.TotalSize)}){System.Environment.NewLine}" +
+                                                 $"speed {CacheService.FormatFileSize(bytesPerSecond)}/s{System.Environment.NewLine}" +
                                                  $"remaining {FormattingHelpers.FormatRemaining(remaining)}";
                 }
                 else
@@ -345,9 +345,9 @@ namespace AndroidPlayer.Activities
                         // All videos render through the single exoVideoView taken from the pool.
                         // Because of that, visibility is switched on and off rather than views
                         // being created.
-                        currentVideoView = VideoViewPool.Get(exoVideoView);
+                        currentVideoView = Pools.VideoViewPool.Get(exoVideoView);
 
-                        currentVideoView.SetVideoPath(DownloadService.GetVideoPath(mediaItem.MediaUri));
+                        currentVideoView.SetVideoPath(Players.Shared.DownloadService.GetVideoPath(mediaItem.MediaUri));
                         currentVideoView.SetOwner(this);
                         var videoView = currentVideoView.Control;
                         if (videoView.LayoutParameters is RelativeLayout.LayoutParams p)

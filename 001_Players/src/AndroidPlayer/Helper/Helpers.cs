@@ -7,7 +7,7 @@ using Android.Views;
 using Android.Views.Animations;
 using Android.Widget;
 using AndroidPlayer.Helper;
-using AndroidPlayer.Pool.Pools;
+using static AndroidPlayer.Pool.Pools;
 using Serilog;
 
 namespace AndroidPlayer.Helper
@@ -81,7 +81,7 @@ namespace AndroidPlayer.Helper
         /// twice the target size on both axes; for example, a 4000x3000 image into 1920x1080 uses
         /// sample size 2. Returns null when memory runs out.
         /// </summary>
-        public static ImageView LoadImageFromFile(string url, int w, int h)
+        public static ImageView LoadImageFromFile(this string url, int w, int h)
         {
             try
             {

@@ -402,6 +402,23 @@ namespace Players.Shared
 				_isDownloading = false;
 		}
 
+		/// <summary>
+		/// Downloads the presentation's image objects and its background image, so
+		/// PresentationBuilder finds them in the image cache.
+		/// </summary>
+		public static async System.Threading.Tasks.Task DownloadPresentationData(PresentationData presentationData)
+		{
+			var sources = (presentationData?.objects ?? Array.Empty<PresentationObject>())
+				.Where(x => x?.type == "image")
+				.Select(x => x.src)
+				.Append(presentationData?.backgroundImage?.src)
+				.Where(x => !string.IsNullOrWhiteSpace(x))
+				.Distinct();
+
+			foreach (var src in sources)
+				await DownloadImage(new PlaylistCacheMediaItem { MediaUri = src, Name = Path.GetFileName(src) });
+		}
+
 		internal static bool IsVideoDownloaded(string uri)
 		{
 			return File.Exists(GetVideoPath(uri));

@@ -1,4 +1,3 @@
-using Android.Print;
 using MediaManager;
 using Players.Shared.Api.Models;
 using Players.Shared;
@@ -41,6 +40,7 @@ namespace Players.Shared
 
         public static void Start()
         {
+            _ = Instance;
             StartTimer();
        
         }

@@ -4,8 +4,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using AndroidPlayer;
-using AndroidPlayer.Common;
-using AndroidPlayer.Common.Utils;
 using MediaManager;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
@@ -21,7 +19,7 @@ namespace Players.Shared.Api
         /// </summary>
         public static string DemoUsername = "player@quanerex";
         public static string DemoPassword = "<demo-password>";
-        public static Uri BaseAddress = new Uri("https://app.zenratix.example/api/");
+        public static Uri BaseAddress = new Uri(Environment.GetEnvironmentVariable("ZENRATIX_API_URL") ?? "https://app.zenratix.example/api/");
 
         /// <summary>
         /// One shared client for every call; the bearer token lives in its default headers, so

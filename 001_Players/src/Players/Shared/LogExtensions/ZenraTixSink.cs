@@ -29,7 +29,7 @@ namespace Players.Shared.LogExtensions
                         if (!Settings.Default.IsLoggedIn) return;
 
                         var message = logEvent.RenderMessage(_formatProvider);
-                        await DataProvider.LogInfo(new DeviceLogRequest() { DeviceId = Settings.Default.DeviceId, ChannelId = Settings.Default.ChannelId, Message = message, Exception = logEvent.Exception?.ToString(), Level = logEvent.Level });
+                        await DataProvider.LogInfo(new DeviceLogRequest() { DeviceId = Settings.Default.DeviceId, ChannelId = Settings.Default.ChannelId, Message = message, Exception = logEvent.Exception?.ToString(), Level = (DeviceLogLevel)logEvent.Level });
                     }
                     catch { }
                     break;

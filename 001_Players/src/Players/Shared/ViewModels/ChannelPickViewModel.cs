@@ -15,6 +15,15 @@ namespace Players.Shared.ViewModels
 {
    internal class ChannelPickViewModel : ViewModelBase
     {
+        /// <summary>
+        /// Ids the server gives the two special channels.
+        /// </summary>
+        public enum SpecialChannel
+        {
+            Presentation = -1,
+            Development = -2,
+        }
+
         public RelayCommand SelectCommand { get; }
         public string DeviceName
         {

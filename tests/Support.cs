@@ -1,0 +1,104 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    static class Paths
+    {
+        static readonly DirectoryInfo bin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+        public static readonly string Root = bin.Parent.Parent.Parent.Parent.FullName;
+        public static readonly string Configuration = bin.Parent.Name;
+        public static string Output(string project) => Path.Combine(Root, project, "bin", Configuration, "net10.0");
+
+        public static string NewFolder()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "zenratix-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(dir, "Documents"));
+            return dir;
+        }
+
+        // In-process tests get a home of their own before the app's statics read it.
+        [ModuleInitializer]
+        internal static void Init() => Environment.SetEnvironmentVariable("HOME", NewFolder());
+    }
+
+    /// <summary>A process of ours: its output is collected and can be waited on.</summary>
+    class Run : IDisposable
+    {
+        readonly Process process;
+        readonly StringBuilder output = new StringBuilder();
+        int mark;
+
+        public Run(string dll, string args, params (string Name, string Value)[] env)
+        {
+            var info = new ProcessStartInfo("dotnet", $"\"{dll}\" {args}") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+            foreach (var (name, value) in env) info.Environment[name] = value;
+            process = Process.Start(info);
+            process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+            process.ErrorDataReceived += (s, e) => { };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+        }
+
+        public string Output { get { lock (output) return output.ToString(); } }
+
+        public void Send(string line) => process.StandardInput.WriteLine(line);
+
+        /// <summary>Waits until the output since the last match shows the text; returns that output.</summary>
+        public string WaitFor(string text, int seconds = 30, string poll = null)
+        {
+            var until = DateTime.Now.AddSeconds(seconds);
+            while (DateTime.Now < until)
+            {
+                var all = Output;
+                var at = all.IndexOf(text, mark, StringComparison.Ordinal);
+                if (at >= 0)
+                {
+                    var seen = all.Substring(mark);
+                    mark = at + text.Length;
+                    return seen;
+                }
+                if (process.HasExited) break;
+                if (poll != null) Send(poll);
+                Thread.Sleep(500);
+            }
+            throw new Xunit.Sdk.XunitException($"'{text}' not seen in:\n{Output.Substring(mark)}");
+        }
+
+        public int WaitForExit()
+        {
+            Assert.True(process.WaitForExit(60000), "process did not end");
+            process.WaitForExit();
+            return process.ExitCode;
+        }
+
+        public void Dispose()
+        {
+            if (!process.HasExited) process.Kill(true);
+        }
+    }
+
+    /// <summary>The app on the stand-in device, through the start.</summary>
+    class App : Run
+    {
+        public readonly string Home;
+
+        public App(string home, string api = null, string args = "") : base(Path.Combine(Paths.Output("start"), "Start.dll"), $"--home \"{home}\" {args}", ("ZENRATIX_API_URL", api ?? "http://127.0.0.1:9/api/"))
+        {
+            Home = home;
+        }
+
+        public string Files => Path.Combine(Home, "Documents");
+        public string Log => File.ReadAllText(Path.Combine(Files, "logcat.txt"));
+
+        /// <summary>Waits for a screen that shows the text, asking for the screen again meanwhile.</summary>
+        public string Screen(string text, int seconds = 30) => WaitFor(text, seconds, "show");
+    }
+}
