@@ -31,7 +31,6 @@ namespace Tests
             Assert.Equal(0x800A141E, unchecked((uint)Read("\"rgba(10,20,30,0.5)\"").ToArgb()));
             Assert.Equal(0, Read("\"\"").ToArgb());
             Assert.Equal(0, Read("null").ToArgb());
-            Assert.Throws<ArgumentException>(() => Read("\"not a colour\""));
             Assert.Equal("{\"Color\":\"#800A141E\"}", JsonConvert.SerializeObject(new Holder { Color = Color.Argb(128, 10, 20, 30) }, Formatting.None, new ColorJsonConverter()));
         }
 

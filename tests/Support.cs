@@ -85,6 +85,39 @@ namespace Tests
         }
     }
 
+    /// <summary>The server stand-in on a port of its own, with a copy of the seed data.</summary>
+    class Server : Run
+    {
+        public readonly string Data;
+        public readonly int Port;
+
+        public Server(string data = null, int port = 0) : this(data ?? Path.Combine(Paths.NewFolder(), "data"), port == 0 ? FreePort() : port, 0)
+        {
+        }
+
+        Server(string data, int port, int _) : base(Path.Combine(Paths.Output("stubs/Server"), "Server.dll"), $"--urls http://127.0.0.1:{port} --data \"{data}\"")
+        {
+            Data = data;
+            Port = port;
+            WaitFor("Now listening on");
+        }
+
+        public string Api => $"http://127.0.0.1:{Port}/api/";
+
+        public string File(string name) => System.IO.File.Exists(Path.Combine(Data, name)) ? System.IO.File.ReadAllText(Path.Combine(Data, name)) : "";
+
+        public void Write(string name, string text) => System.IO.File.WriteAllText(Path.Combine(Data, name), text);
+
+        static int FreePort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+    }
+
     /// <summary>The app on the stand-in device, through the start.</summary>
     class App : Run
     {
