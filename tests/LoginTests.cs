@@ -13,7 +13,7 @@ namespace Tests
         {
             using var server = new Server();
             using var app = new App(Paths.NewFolder(), server.Api);
-            app.WaitFor("LoginActivity");
+            app.Screen("LoginActivity");
 
             app.Send("type username editor@example.com");
             app.Send("type password wrong");
@@ -37,7 +37,7 @@ namespace Tests
         {
             using var server = new Server();
             using var app = new App(Paths.NewFolder(), server.Api);
-            app.WaitFor("LoginActivity");
+            app.Screen("LoginActivity");
 
             app.Send("tap demoBtn");
             app.Screen("[0] Lobby (2)");

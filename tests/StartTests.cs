@@ -9,7 +9,7 @@ namespace Tests
         public void NewDeviceOpensTheLoginScreenAndAsksForBothFields()
         {
             using var app = new App(Paths.NewFolder());
-            app.WaitFor("--- screen: LoginActivity ---");
+            app.Screen("--- screen: LoginActivity ---");
 
             app.Send("tap loginBtn");
             app.Screen("dialog: Warning: Please enter username and password [OK]");

@@ -29,6 +29,20 @@ namespace Tests
         internal static void Init() => Environment.SetEnvironmentVariable("HOME", NewFolder());
     }
 
+    static class Wait
+    {
+        /// <summary>Waits until the condition holds, as a user waits for a device to get there.</summary>
+        public static void Until(Func<bool> condition, string what, int seconds = 30)
+        {
+            var until = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.Now > until) throw new Xunit.Sdk.XunitException("not seen: " + what);
+                Thread.Sleep(250);
+            }
+        }
+    }
+
     /// <summary>A process of ours: its output is collected and can be waited on.</summary>
     class Run : IDisposable
     {
@@ -121,14 +135,22 @@ namespace Tests
     /// <summary>The app on the stand-in device, through the start.</summary>
     class App : Run
     {
-        public readonly string Home;
+        public readonly string HomeFolder;
 
         public App(string home, string api = null, string args = "") : base(Path.Combine(Paths.Output("start"), "Start.dll"), $"--home \"{home}\" {args}", ("ZENRATIX_API_URL", api ?? "http://127.0.0.1:9/api/"))
         {
-            Home = home;
+            HomeFolder = home;
         }
 
-        public string Files => Path.Combine(Home, "Documents");
+        public string Files => Path.Combine(HomeFolder, "Documents");
+
+        /// <summary>A home whose settings are given, as a device that has been used.</summary>
+        public static string Home(string settings)
+        {
+            var home = Paths.NewFolder();
+            File.WriteAllText(Path.Combine(home, "Documents", "settings.json"), settings);
+            return home;
+        }
         public string Log => File.ReadAllText(Path.Combine(Files, "logcat.txt"));
 
         /// <summary>Waits for a screen that shows the text, asking for the screen again meanwhile.</summary>

@@ -295,7 +295,7 @@ namespace Android.StandIn
                 case "ok": Invoke(() => Dialogs.LastOrDefault()?.Dismiss()); break;
                 default: Console.WriteLine("unknown command: " + line); return;
             }
-            Thread.Sleep(500);
+            if (parts[0] != "show" && parts[0] != "wait") Thread.Sleep(500);
             Invoke(() => Console.Write(Screen()));
         }
 
@@ -306,7 +306,7 @@ namespace Android.StandIn
             var home = args.SkipWhile(a => a != "--home").Skip(1).FirstOrDefault() ?? "player-home";
             StartLooper(home);
             StartApp(app, args.Contains("--boot"));
-            Command("show");
+            Command("wait 0.5");
             string line;
             while ((line = Console.ReadLine()) != null)
             {

@@ -89,6 +89,9 @@ namespace Players.Shared
 
         public static CacheInfo GetCacheInfo()
         {
+            // The download service makes these folders; the cache can be looked at before it ran.
+            Directory.CreateDirectory(Path.Combine(CachePath, "img"));
+            Directory.CreateDirectory(Path.Combine(CachePath, "video"));
             var images = Directory.GetFiles(Path.Combine(CachePath, "img")).Select(file => $"img/{Path.GetFileName(file)} - {FormatFileSize(new FileInfo(file).Length)}");
             var videos = Directory.GetFiles(Path.Combine(CachePath, "video")).Select(file => $"video/{Path.GetFileName(file)} - {FormatFileSize(new FileInfo(file).Length)}");
             return new CacheInfo(images, videos);
