@@ -1,0 +1,96 @@
+using System.IO;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests
+{
+    public class PlayerTests
+    {
+        static string Device(Server server, int channel, int eventLoop = 60000)
+        {
+            server.Write("devices.json", $"[{{\"id\": 3, \"uid\": \"u1\", \"name\": \"Hall\", \"channelId\": {channel}}}]");
+            return App.Home("{\"IsLoggedIn\":true,\"Token\":\"old\",\"Username\":\"player@quanerex\",\"Password\":\"<demo-password>\",\"UID\":\"u1\",\"DeviceName\":\"Hall\"," +
+                $"\"DeviceId\":3,\"ChannelId\":{channel},\"EventLoopFrequency\":{eventLoop}}}");
+        }
+
+        [Fact]
+        public void PlayerPlaysTheChannelsSchedulesInOrder()
+        {
+            using var server = new Server();
+            var home = Device(server, 1);
+            Directory.CreateDirectory(Path.Combine(home, "Documents", "Lantetec"));
+            File.WriteAllText(Path.Combine(home, "Documents", "Lantetec", "denylist.txt"), "[\"blue\"]");
+            using var app = new App(home, server.Api);
+
+            app.Screen("ImageView image=red.png 1920x1080");
+            app.Screen("VideoView #exoVideoView video=clip.mp4 playing");
+            app.Screen("TextView \"Open 8:00 - 20:00\"");
+            app.Screen("ImageView image=logo.png 320x180", 40);
+            Assert.DoesNotContain("blue.png", app.Output);
+            Assert.Contains("bad.mp4", server.File("videoerrors.jsonl"));
+            Assert.Contains("Missing image \"http://127.0.0.1:", app.Log);
+            Assert.Contains("\"playlist\":12", server.File("playlistlog.jsonl"));
+            Assert.True(File.Exists(Path.Combine(app.Files, "channel.1.txt")));
+
+            for (var i = 0; i < 4; i++) app.Send("tap InfoClickedBtn");
+            app.Screen("TextView #currentChannelTextView \"Current channel id : 1\"");
+            for (var i = 0; i < 5; i++) app.Send("tap ExitClickedBtn");
+            app.Screen("--- screen: ChannelPickActivity ---");
+            Assert.Equal(0, (int)JObject.Parse(File.ReadAllText(Path.Combine(app.Files, "settings.json")))["ChannelId"]);
+        }
+
+        [Fact]
+        public void PlayerPlaysFromItsCacheWhenTheServerIsGone()
+        {
+            var server = new Server();
+            var home = Device(server, 1);
+            using (var online = new App(home, server.Api))
+                online.Screen("ImageView image=red.png");
+            server.Dispose();
+
+            using var offline = new App(home, server.Api);
+            offline.Screen("ImageView image=red.png");
+            offline.Screen("VideoView #exoVideoView video=clip.mp4 playing");
+        }
+
+        [Fact]
+        public void PlayerFollowsANewPlaylistVersion()
+        {
+            using var server = new Server();
+            using var app = new App(Device(server, 2, 500), server.Api);
+            app.Screen("ImageView image=blue.png");
+
+            var channels = JArray.Parse(server.File("channels.json"));
+            var playlist = channels[1]["schedules"][0]["playlist"];
+            playlist["version"] = 2;
+            playlist["items"] = JArray.Parse("[{\"type\": 2, \"media\": \"logo.png\", \"duration\": 5}]");
+            server.Write("channels.json", channels.ToString());
+
+            app.Screen("ImageView image=logo.png");
+            Assert.Contains("\"playlistCacheVersion\":2", File.ReadAllText(Path.Combine(app.Files, "channel.2.txt")).Replace(" ", ""), System.StringComparison.OrdinalIgnoreCase);
+        }
+
+        [Fact]
+        public void DeviceCommandsAreHandledOnce()
+        {
+            using var server = new Server();
+            var home = Device(server, 0, 500);
+            server.Write("commands.json", @"[
+                {""id"": 1, ""deviceId"": 3, ""command"": ""rename Lobby TV"", ""isQuery"": false},
+                {""id"": 2, ""deviceId"": 3, ""command"": ""deny blue"", ""isQuery"": false},
+                {""id"": 3, ""deviceId"": 3, ""command"": ""deny red"", ""isQuery"": false},
+                {""id"": 4, ""deviceId"": 3, ""command"": ""allow red"", ""isQuery"": false},
+                {""id"": 5, ""deviceId"": 3, ""command"": ""cache"", ""isQuery"": true}]");
+            Directory.CreateDirectory(Path.Combine(home, "Documents", "img"));
+            File.WriteAllBytes(Path.Combine(home, "Documents", "img", "a.png"), new byte[5]);
+            using var app = new App(home, server.Api);
+
+            app.Screen("EditText #device_name_function \"Lobby TV\"");
+            Wait.Until(() => server.File("commands.json").Contains("\"answer\""), "the cache query answered");
+            var left = Assert.Single(JArray.Parse(server.File("commands.json")));
+            Assert.Equal("img/a.png - 5B", (string)left["answer"]);
+            Wait.Until(() => server.File("devices.json").Contains("Lobby TV"), "the new name registered");
+            Assert.Equal(new[] { "blue" }, JArray.Parse(File.ReadAllText(Path.Combine(app.Files, "Lantetec", "denylist.txt"))).Values<string>());
+        }
+    }
+}
