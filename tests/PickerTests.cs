@@ -79,12 +79,13 @@ namespace Tests
         [Fact]
         public void CacheScreenListsAndClearsCachedMedia()
         {
-            var home = LoggedIn(new Server(), 0);
+            using var server = new Server();
+            var home = LoggedIn(server, 0);
             Directory.CreateDirectory(Path.Combine(home, "Documents", "img"));
             Directory.CreateDirectory(Path.Combine(home, "Documents", "video"));
             File.WriteAllBytes(Path.Combine(home, "Documents", "img", "a.png"), new byte[2048]);
             File.WriteAllBytes(Path.Combine(home, "Documents", "video", "b.mp4"), new byte[10]);
-            using var app = new App(home);
+            using var app = new App(home, server.Api);
             app.Screen("--- screen: ChannelPickActivity ---");
 
             app.Send("tap cacheBtn");

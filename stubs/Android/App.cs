@@ -250,7 +250,6 @@ namespace Android.Content
 
         public bool GetBooleanExtra(string name, bool defaultValue) => Extras.TryGetValue(name, out var v) ? bool.Parse(v) : defaultValue;
         public string GetStringExtra(string name) => Extras.GetValueOrDefault(name);
-        public long GetLongExtra(string name, long defaultValue) => Extras.TryGetValue(name, out var v) ? long.Parse(v) : defaultValue;
         public Intent AddFlags(ActivityFlags flags) => this;
         public Intent SetFlags(ActivityFlags flags) => this;
 
