@@ -7,15 +7,6 @@ namespace Tests
 {
     public class PickerTests
     {
-        const string Device = "\"IsLoggedIn\":true,\"Token\":\"old\",\"Username\":\"player@quanerex\",\"Password\":\"<demo-password>\",\"UID\":\"u1\",\"DeviceName\":\"Hall\",\"EventLoopFrequency\":500";
-
-        static string LoggedIn(Server server, int channel, int presentation = 0)
-        {
-            server.Write("devices.json", "[{\"id\": 3, \"uid\": \"u1\", \"name\": \"old name\", \"channelId\": 0}]");
-            server.Write("commands.json", "[{\"id\": 1, \"deviceId\": 3, \"command\": \"deny red\", \"isQuery\": false}]");
-            return App.Home($"{{{Device},\"DeviceId\":3,\"ChannelId\":{channel},\"PresentationId\":{presentation}}}");
-        }
-
         [Theory]
         [InlineData(0, 0, "ChannelPickActivity")]
         [InlineData(1, 0, "PlayerActivity")]
@@ -25,7 +16,8 @@ namespace Tests
         public void LaunchGoesWhereTheStoredSettingsSay(int channel, int presentation, string screen)
         {
             using var server = new Server();
-            using var app = new App(LoggedIn(server, channel, presentation), server.Api);
+            server.Write("commands.json", "[{\"id\": 1, \"deviceId\": 3, \"command\": \"deny red\", \"isQuery\": false}]");
+            using var app = new App(App.Device(server, channel, $",\"PresentationId\":{presentation},\"EventLoopFrequency\":500"), server.Api);
 
             app.Screen("--- screen: " + screen + " ---");
             Assert.Contains("Displayed ChannelPickActivity", app.Log);
@@ -61,7 +53,7 @@ namespace Tests
         public void ListIsRefreshedAndLogoutClearsTheDevice()
         {
             using var server = new Server();
-            using var app = new App(LoggedIn(server, 0), server.Api);
+            using var app = new App(App.Device(server, 0), server.Api);
             app.Screen("[0] Lobby (2)");
 
             server.Write("channels.json", "[{\"id\": 9, \"name\": \"Hall\", \"schedules\": [{\"id\": 1}]}]");
@@ -80,7 +72,7 @@ namespace Tests
         public void CacheScreenListsAndClearsCachedMedia()
         {
             using var server = new Server();
-            var home = LoggedIn(server, 0);
+            var home = App.Device(server, 0);
             Directory.CreateDirectory(Path.Combine(home, "Documents", "img"));
             Directory.CreateDirectory(Path.Combine(home, "Documents", "video"));
             File.WriteAllBytes(Path.Combine(home, "Documents", "img", "a.png"), new byte[2048]);
@@ -100,7 +92,7 @@ namespace Tests
         public void UpdateAsksPermissionsDownloadsAndIsRefusedBySignerCheck()
         {
             using var server = new Server();
-            using var app = new App(LoggedIn(server, 0), server.Api);
+            using var app = new App(App.Device(server, 0), server.Api);
             app.Screen("--- screen: ChannelPickActivity ---");
 
             app.Send("tap updateBtn");

@@ -6,18 +6,14 @@ namespace Tests
 {
     public class PlayerTests
     {
-        static string Device(Server server, int channel, int eventLoop = 60000)
-        {
-            server.Write("devices.json", $"[{{\"id\": 3, \"uid\": \"u1\", \"name\": \"Hall\", \"channelId\": {channel}}}]");
-            return App.Home("{\"IsLoggedIn\":true,\"Token\":\"old\",\"Username\":\"player@quanerex\",\"Password\":\"<demo-password>\",\"UID\":\"u1\",\"DeviceName\":\"Hall\"," +
-                $"\"DeviceId\":3,\"ChannelId\":{channel},\"EventLoopFrequency\":{eventLoop}}}");
-        }
+        const string Quiet = ",\"EventLoopFrequency\":60000";
+        const string Polling = ",\"EventLoopFrequency\":500";
 
         [Fact]
         public void PlayerPlaysTheChannelsSchedulesInOrder()
         {
             using var server = new Server();
-            var home = Device(server, 1);
+            var home = App.Device(server, 1, Quiet);
             Directory.CreateDirectory(Path.Combine(home, "Documents", "Lantetec"));
             File.WriteAllText(Path.Combine(home, "Documents", "Lantetec", "denylist.txt"), "[\"blue\"]");
             using var app = new App(home, server.Api);
@@ -43,7 +39,7 @@ namespace Tests
         public void PlayerPlaysFromItsCacheWhenTheServerIsGone()
         {
             var server = new Server();
-            var home = Device(server, 1);
+            var home = App.Device(server, 1, Quiet);
             using (var online = new App(home, server.Api))
                 online.Screen("ImageView image=red.png");
             server.Dispose();
@@ -57,7 +53,7 @@ namespace Tests
         public void PlayerFollowsANewPlaylistVersion()
         {
             using var server = new Server();
-            using var app = new App(Device(server, 2, 500), server.Api);
+            using var app = new App(App.Device(server, 2, Polling), server.Api);
             app.Screen("ImageView image=blue.png");
 
             var channels = JArray.Parse(server.File("channels.json"));
@@ -74,7 +70,7 @@ namespace Tests
         public void DeviceCommandsAreHandledOnce()
         {
             using var server = new Server();
-            var home = Device(server, 0, 500);
+            var home = App.Device(server, 0, Polling);
             server.Write("commands.json", @"[
                 {""id"": 1, ""deviceId"": 3, ""command"": ""rename Lobby TV"", ""isQuery"": false},
                 {""id"": 2, ""deviceId"": 3, ""command"": ""deny blue"", ""isQuery"": false},

@@ -144,6 +144,15 @@ namespace Tests
 
         public string Files => Path.Combine(HomeFolder, "Documents");
 
+        /// <summary>A logged-in device (id 3, uid u1, named Hall here) on the channel; the server
+        /// knows it under an older name. More settings may follow, each starting with a comma.</summary>
+        public static string Device(Server server, int channel, string settings = "")
+        {
+            server.Write("devices.json", "[{\"id\": 3, \"uid\": \"u1\", \"name\": \"old name\", \"channelId\": 0}]");
+            return Home("{\"IsLoggedIn\":true,\"Token\":\"old\",\"Username\":\"player@quanerex\",\"Password\":\"<demo-password>\"," +
+                $"\"UID\":\"u1\",\"DeviceName\":\"Hall\",\"DeviceId\":3,\"ChannelId\":{channel}{settings}}}");
+        }
+
         /// <summary>A home whose settings are given, as a device that has been used.</summary>
         public static string Home(string settings)
         {

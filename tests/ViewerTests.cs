@@ -4,18 +4,11 @@ namespace Tests
 {
     public class ViewerTests
     {
-        static string Device(Server server, int channel, int presentation = 0)
-        {
-            server.Write("devices.json", "[{\"id\": 3, \"uid\": \"u1\", \"name\": \"Hall\", \"channelId\": 0}]");
-            return App.Home("{\"IsLoggedIn\":true,\"Token\":\"old\",\"UID\":\"u1\",\"DeviceName\":\"Hall\"," +
-                $"\"DeviceId\":3,\"ChannelId\":{channel},\"PresentationId\":{presentation}}}");
-        }
-
         [Fact]
         public void PickedPresentationIsPreviewedAndReloadedWhenItChanges()
         {
             using var server = new Server();
-            using var app = new App(Device(server, -1), server.Api);
+            using var app = new App(App.Device(server, -1), server.Api);
             app.Screen("[1] Opening hours");
 
             app.Send("tap selectPresentation");
@@ -38,7 +31,7 @@ namespace Tests
         public void DevPlayerShowsTheDevDataAndRedrawsANewVersion()
         {
             using var server = new Server();
-            using var app = new App(Device(server, -2), server.Api);
+            using var app = new App(App.Device(server, -2), server.Api);
             app.Screen("TextView \"Dev build 1\"");
 
             server.Write("devdata.json", server.File("devdata.json").Replace("\"version\": 1", "\"version\": 2").Replace("Dev build 1", "Dev build 2"));

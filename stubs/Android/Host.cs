@@ -121,7 +121,7 @@ namespace Android.StandIn
 
         // ---- the app ----
 
-        static XElement Manifest => XElement.Load(Path.Combine(Path.GetDirectoryName(AppAssembly.Location), "Properties", "AndroidManifest.xml"));
+        static XElement Manifest;
 
         public static string PackageName => (string)Manifest.Attribute("package");
 
@@ -132,6 +132,7 @@ namespace Android.StandIn
         public static void StartApp(Assembly app, bool boot)
         {
             AppAssembly = app;
+            Manifest = XElement.Load(Path.Combine(Path.GetDirectoryName(app.Location), "Properties", "AndroidManifest.xml"));
             var resource = app.GetTypes().First(t => t.Name == "Resource" && t.DeclaringType == null);
             resourceId = resource.GetNestedType("Id");
             resourceLayout = resource.GetNestedType("Layout");

@@ -109,6 +109,7 @@ app.MapGet("/api/schedules/channel/{channel}", (int channel, HttpRequest request
 {
     var modified = File.GetLastWriteTimeUtc(PathOf("channels.json"));
     var presentations = Array("presentations.json");
+    JsonNode PresentationOf(JsonNode item) => presentations.FirstOrDefault(p => (int)p["id"] == (int?)item["presentation"]);
     var schedules = ById("channels.json", channel)?["schedules"]?.AsArray() ?? new JsonArray();
     return new
     {
@@ -128,12 +129,12 @@ app.MapGet("/api/schedules/channel/{channel}", (int channel, HttpRequest request
                     order,
                     type = (int)i["type"],
                     duration = (double)i["duration"],
-                    name = Text(i, "media") ?? Text(presentations.FirstOrDefault(p => (int)p["id"] == (int?)i["presentation"]), "name"),
+                    name = Text(i, "media") ?? Text(PresentationOf(i), "name"),
                     mediaUri = Media(request, Text(i, "media")),
                     size = Text(i, "media") is { } media && File.Exists(PathOf("media/" + media)) ? new FileInfo(PathOf("media/" + media)).Length : 0,
                     width = (int?)i["width"] ?? 0,
                     height = (int?)i["height"] ?? 0,
-                    meta = i["presentation"] is { } p ? Meta(request, ById("presentations.json", (int)p)?["meta"]) : null,
+                    meta = PresentationOf(i) is { } presentation ? Meta(request, presentation["meta"]) : null,
                 }),
             },
         }),
