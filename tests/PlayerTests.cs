@@ -50,6 +50,17 @@ namespace Tests
         }
 
         [Fact]
+        public void PlayerShowsAPresentationItemsImagesAndGoesOn()
+        {
+            using var server = new Server();
+            using var app = new App(App.Device(server, 2, Quiet), server.Api);
+
+            app.Screen("ImageView image=red.png 1920x1080");
+            app.Screen("ImageView image=logo.png 320x180");
+            app.Screen("ImageView image=blue.png 1280x720\n    LinearLayout #infoLinearLayout");
+        }
+
+        [Fact]
         public void PlayerFollowsANewPlaylistVersion()
         {
             using var server = new Server();
@@ -59,10 +70,10 @@ namespace Tests
             var channels = JArray.Parse(server.File("channels.json"));
             var playlist = channels[1]["schedules"][0]["playlist"];
             playlist["version"] = 2;
-            playlist["items"] = JArray.Parse("[{\"type\": 2, \"media\": \"logo.png\", \"duration\": 5}]");
+            playlist["items"] = JArray.Parse("[{\"type\": 3, \"media\": \"clip.mp4\", \"duration\": 5}]");
             server.Write("channels.json", channels.ToString());
 
-            app.Screen("ImageView image=logo.png");
+            app.Screen("VideoView #exoVideoView video=clip.mp4 playing");
             Assert.Contains("\"playlistCacheVersion\":2", File.ReadAllText(Path.Combine(app.Files, "channel.2.txt")).Replace(" ", ""), System.StringComparison.OrdinalIgnoreCase);
         }
 

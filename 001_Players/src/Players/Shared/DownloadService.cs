@@ -271,7 +271,7 @@ namespace Players.Shared
 		{
 			try
 			{
-				// Only image and video items are collected; other types are ignored.
+				// Image and video items are collected, and the images of presentation items.
 				if (schedule?.Items == null)
 					return;
 
@@ -290,6 +290,9 @@ namespace Players.Shared
 								break;
 							case MediaItemType.Video:
 								vid.Add(i);
+								break;
+							case MediaItemType.Presentation:
+								img.AddRange(PresentationImages(Newtonsoft.Json.JsonConvert.DeserializeObject<PresentationData>(i.Meta ?? "{}", new ColorJsonConverter())));
 								break;
 						}
 				}
@@ -408,15 +411,22 @@ namespace Players.Shared
 		/// </summary>
 		public static async System.Threading.Tasks.Task DownloadPresentationData(PresentationData presentationData)
 		{
-			var sources = (presentationData?.objects ?? Array.Empty<PresentationObject>())
+			foreach (var image in PresentationImages(presentationData))
+				await DownloadImage(image);
+		}
+
+		/// <summary>
+		/// The presentation's image objects and its background image, each once.
+		/// </summary>
+		private static IEnumerable<PlaylistCacheMediaItem> PresentationImages(PresentationData presentationData)
+		{
+			return (presentationData?.objects ?? Array.Empty<PresentationObject>())
 				.Where(x => x?.type == "image")
 				.Select(x => x.src)
 				.Append(presentationData?.backgroundImage?.src)
 				.Where(x => !string.IsNullOrWhiteSpace(x))
-				.Distinct();
-
-			foreach (var src in sources)
-				await DownloadImage(new PlaylistCacheMediaItem { MediaUri = src, Name = Path.GetFileName(src) });
+				.Distinct()
+				.Select(src => new PlaylistCacheMediaItem { MediaUri = src, Name = Path.GetFileName(src) });
 		}
 
 		internal static bool IsVideoDownloaded(string uri)
