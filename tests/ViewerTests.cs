@@ -33,6 +33,7 @@ namespace Tests
             using var server = new Server();
             using var app = new App(App.Device(server, -2), server.Api);
             app.Screen("TextView \"Dev build 1\"");
+            app.Screen("ImageView image=logo.png 320x180");
 
             server.Write("devdata.json", server.File("devdata.json").Replace("\"version\": 1", "\"version\": 2").Replace("Dev build 1", "Dev build 2"));
             app.Screen("TextView \"Dev build 2\"");

@@ -66,10 +66,12 @@ namespace AndroidPlayer.Activities
             Serilog.Log.Error(ex, "Error in devplayer");
         }
 
-        public void SetData(PresentationData presentationData)
+        public async void SetData(PresentationData presentationData)
         {
             try
             {
+                await Players.Shared.DownloadService.DownloadPresentationData(presentationData);
+
                 var m = new DisplayMetrics();
                 // Real metrics include the system bars, so presentations are laid out against the
                 // physical screen size.
