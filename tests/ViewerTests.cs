@@ -1,9 +1,48 @@
+using Android.Util;
+using Android.Views;
+using Android.Widget;
+using AndroidPlayer;
+using Newtonsoft.Json;
+using Players.Shared.Api;
 using Xunit;
 
 namespace Tests
 {
     public class ViewerTests
     {
+        static View Slide(string meta, StoryBoard sb)
+        {
+            var root = new RelativeLayout(Android.App.Application.Context) { LayoutParameters = new RelativeLayout.LayoutParams(-1, -1) };
+            var data = JsonConvert.DeserializeObject<PresentationData>(meta, new ColorJsonConverter());
+            PresentationBuilder.Add(sb, data, new DisplayMetrics { WidthPixels = 1920, HeightPixels = 1080 }, root);
+            return root.GetChildAt(0);
+        }
+
+        [Fact]
+        public void PortraitSlideIsLaidOutOnAPortraitCanvas()
+        {
+            var rect = Slide(@"{""dimensions"": {""width"": 1080, ""height"": 1920}, ""objects"": [
+                {""type"": ""rect"", ""left"": 540, ""top"": 960, ""width"": 540, ""height"": 960, ""scaleX"": 1, ""scaleY"": 1, ""opacity"": 1}]}", new StoryBoard());
+
+            Assert.Equal(303, rect.LayoutParameters.Width);
+            Assert.Equal(540, rect.LayoutParameters.Height);
+            Assert.Equal(540, rect.TranslationY);
+        }
+
+        [Fact]
+        public void AnimationTimesKeepTheirFractionsAndMinutes()
+        {
+            var sb = new StoryBoard();
+            var rect = Slide(@"{""dimensions"": {""width"": 1920, ""height"": 1080}, ""objects"": [
+                {""type"": ""rect"", ""width"": 100, ""height"": 100, ""scaleX"": 1, ""scaleY"": 1, ""opacity"": 1, ""animations"": {
+                    ""entry"": {""name"": ""fade-in"", ""delay"": 0.5, ""duration"": 1.5}, ""exit"": {""name"": ""fade-out"", ""delay"": 60.25, ""duration"": 1}}}]}", sb);
+
+            var entry = sb.Items[rect].Animations[0];
+            var exit = sb.Items[rect].Animations[1];
+            Assert.Equal((500, 1500), (entry.StartOffset, entry.Duration));
+            Assert.Equal((62250, 1000), (exit.StartOffset, exit.Duration));
+        }
+
         [Fact]
         public void PickedPresentationIsPreviewedAndReloadedWhenItChanges()
         {
@@ -21,7 +60,8 @@ namespace Tests
             Assert.Contains("View shape Rectangle #80FF0000", slide);
             app.Screen("ImageView image=logo.png 320x180");
 
-            server.Write("presentations.json", server.File("presentations.json").Replace("Welcome to the lobby", "Welcome, guests"));
+            // The new version's background image is missing: its objects are still shown.
+            server.Write("presentations.json", server.File("presentations.json").Replace("Welcome to the lobby", "Welcome, guests").Replace("\"red.png\"", "\"missing.png\""));
             app.Screen("TextView \"Welcome, guests\"");
             for (var i = 0; i < 5; i++) app.Send("tap exitBtn");
             app.Screen("--- screen: PresentationPickActivity ---");

@@ -253,6 +253,7 @@ namespace Android.Views.Animations
         readonly List<Animation> animations = new List<Animation>();
         public AnimationSet(bool shareInterpolator) { }
         public void AddAnimation(Animation a) => animations.Add(a);
+        public IList<Animation> Animations => animations;
         internal override long Length => StartOffset + animations.Select(a => a.Length).DefaultIfEmpty(Duration).Max();
     }
 

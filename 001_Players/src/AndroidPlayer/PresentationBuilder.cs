@@ -58,23 +58,23 @@ namespace AndroidPlayer
 
             root.SetBackgroundColor(presentationData.background);
 
-            // If a background image is given but fails to load, the method returns before any
-            // objects are added, so the slide shows only its background colour.
+            // If a background image is given but fails to load, the slide is laid out on its
+            // background colour.
             if (presentationData.backgroundImage?.src != null)
             {
                 var image = Helpers.LoadImageFromFile(presentationData.backgroundImage.src, width, height);
-                if (image == null)
+                if (image != null)
                 {
-                    return;
+                    root.AddView(image, new RelativeLayout.LayoutParams(width, height));
                 }
-                root.AddView(image, new RelativeLayout.LayoutParams(width, height));
             }
 
-            // Objects are authored on a 1920x1080 canvas, so this maps them into the box. A
-            // portrait box is scaled against the same canvas.
+            // Objects are authored on a 1920x1080 canvas (1080x1920 for a portrait slide), so this
+            // maps them into the box.
+            var portrait = width < height;
             Add(sb,
-                width / 1920.0f,
-                height / 1080.0f,
+                width / (portrait ? 1080.0f : 1920.0f),
+                height / (portrait ? 1920.0f : 1080.0f),
                 presentationData.objects, root);
         }
 
@@ -259,7 +259,7 @@ namespace AndroidPlayer
                         var anim = new AlphaAnimation(0.0f, 1.0f)
                         {
                             Interpolator = new AccelerateInterpolator(),
-                            StartOffset = delay.Seconds * 1000,
+                            StartOffset = (long)delay.TotalMilliseconds,
                             Duration = 1
                         };
 
@@ -285,8 +285,8 @@ namespace AndroidPlayer
                                     // position, held there by FillAfter.
                                     anim = new TranslateAnimation(0, deltaX, 0, 0)
                                     {
-                                        StartOffset = delay.Seconds * 1000,
-                                        Duration = (long)(duration.Seconds * 1000),
+                                        StartOffset = (long)delay.TotalMilliseconds,
+                                        Duration = (long)duration.TotalMilliseconds,
                                         FillAfter = true,
                                         FillBefore = true,
                                         FillEnabled = true
@@ -298,8 +298,8 @@ namespace AndroidPlayer
                                     deltaX = (float)(distance * xscale);
                                     anim = new TranslateAnimation(0, -deltaX, 0, 0)
                                     {
-                                        StartOffset = (long)(delay.Seconds * 1000),
-                                        Duration = (long)(duration.Seconds * 1000),
+                                        StartOffset = (long)delay.TotalMilliseconds,
+                                        Duration = (long)duration.TotalMilliseconds,
                                         FillAfter = true,
                                         FillBefore = true,
                                         FillEnabled = true
@@ -311,8 +311,8 @@ namespace AndroidPlayer
                                     deltaX = (float)(distance * yscale);
                                     anim = new TranslateAnimation(0, 0, 0, deltaX)
                                     {
-                                        StartOffset = delay.Seconds * 1000,
-                                        Duration = (long)(duration.Seconds * 1000),
+                                        StartOffset = (long)delay.TotalMilliseconds,
+                                        Duration = (long)duration.TotalMilliseconds,
                                         FillAfter = true,
                                         FillBefore = true,
                                         FillEnabled = true
@@ -324,8 +324,8 @@ namespace AndroidPlayer
                                     deltaX = (float)(distance * yscale);
                                     anim = new TranslateAnimation(0, 0, 0, -deltaX)
                                     {
-                                        StartOffset = delay.Seconds * 1000,
-                                        Duration = (long)(duration.Seconds * 1000),
+                                        StartOffset = (long)delay.TotalMilliseconds,
+                                        Duration = (long)duration.TotalMilliseconds,
                                         FillAfter = true,
                                         FillBefore = true,
                                         FillEnabled = true
@@ -349,8 +349,8 @@ namespace AndroidPlayer
                         var anim = new AlphaAnimation(0.0f, 1.0f)
                         {
                             Interpolator = new DecelerateInterpolator(),
-                            StartOffset = delay.Seconds * 1000,
-                            Duration = (long)(duration.Seconds * 1000)
+                            StartOffset = (long)delay.TotalMilliseconds,
+                            Duration = (long)duration.TotalMilliseconds
                         };
 
                         offset += (duration.TotalSeconds + delay.TotalSeconds);
@@ -399,7 +399,7 @@ namespace AndroidPlayer
                         var anim = new AlphaAnimation(1.0f, 0.0f)
                         {
                             Interpolator = new DecelerateInterpolator(),
-                            StartOffset = delay.Seconds * 1000,
+                            StartOffset = (long)delay.TotalMilliseconds,
                             Duration = 1
                         };
 
@@ -419,8 +419,8 @@ namespace AndroidPlayer
                                     deltaX = (float)(distance * xscale);
                                     anim = new TranslateAnimation(0, -deltaX, 0, 0)
                                     {
-                                        StartOffset = delay.Seconds * 1000,
-                                        Duration = (long)(duration.Seconds * 1000),
+                                        StartOffset = (long)delay.TotalMilliseconds,
+                                        Duration = (long)duration.TotalMilliseconds,
                                         FillAfter = true,
                                         FillBefore = true,
                                         FillEnabled = true
@@ -432,8 +432,8 @@ namespace AndroidPlayer
                                     deltaX = (float)(distance * xscale);
                                     anim = new TranslateAnimation(0, deltaX, 0, 0)
                                     {
-                                        StartOffset = delay.Seconds * 1000,
-                                        Duration = (long)(duration.Seconds * 1000),
+                                        StartOffset = (long)delay.TotalMilliseconds,
+                                        Duration = (long)duration.TotalMilliseconds,
                                         FillAfter = true,
                                         FillBefore = true,
                                         FillEnabled = true
@@ -445,8 +445,8 @@ namespace AndroidPlayer
                                     deltaX = (float)(distance * yscale);
                                     anim = new TranslateAnimation(0, 0, 0, -deltaX)
                                     {
-                                        StartOffset = delay.Seconds * 1000,
-                                        Duration = (long)(duration.Seconds * 1000),
+                                        StartOffset = (long)delay.TotalMilliseconds,
+                                        Duration = (long)duration.TotalMilliseconds,
                                         FillAfter = true,
                                         FillBefore = true,
                                         FillEnabled = true
@@ -458,8 +458,8 @@ namespace AndroidPlayer
                                     deltaX = (float)(distance * yscale);
                                     anim = new TranslateAnimation(0, 0, 0, deltaX)
                                     {
-                                        StartOffset = delay.Seconds * 1000,
-                                        Duration = (long)(duration.Seconds * 1000),
+                                        StartOffset = (long)delay.TotalMilliseconds,
+                                        Duration = (long)duration.TotalMilliseconds,
                                         FillAfter = true,
                                         FillBefore = true,
                                         FillEnabled = true
@@ -478,8 +478,8 @@ namespace AndroidPlayer
                         var anim = new AlphaAnimation(1.0f, 0.0f)
                         {
                             Interpolator = new AccelerateInterpolator(),
-                            StartOffset = (long)(delay.Seconds * 1000),
-                            Duration = (long)(duration.Seconds * 1000),
+                            StartOffset = (long)delay.TotalMilliseconds,
+                            Duration = (long)duration.TotalMilliseconds,
                             FillEnabled = true,
                             FillAfter = true
                         };

@@ -79,7 +79,7 @@ namespace AndroidPlayer.Helper
         /// <summary>
         /// The first decode reads only the bounds. The bitmap is halved only when it is more than
         /// twice the target size on both axes; for example, a 4000x3000 image into 1920x1080 uses
-        /// sample size 2. Returns null when memory runs out.
+        /// sample size 2. Returns null when the file can't be decoded or memory runs out.
         /// </summary>
         public static ImageView LoadImageFromFile(this string url, int w, int h)
         {
@@ -110,6 +110,11 @@ namespace AndroidPlayer.Helper
                 };
 
                 var bitmap = BitmapFactory.DecodeFile(Players.Shared.DownloadService.GetImagePath(url), resizedOptions);
+                if (bitmap == null)
+                {
+                    return null;
+                }
+
                 var imageView = ImageViewPool.Get(activity, bitmap);
 
                 imageView.SetAdjustViewBounds(true);
