@@ -63,5 +63,21 @@ namespace Tests
 
             Assert.NotEqual(token, (string)Settings(app)["Token"]);
         }
+
+        [Fact]
+        public void OnlyAnUnauthorizedAnswerLogsInAgain()
+        {
+            using var server = new Server();
+            using var app = new App(App.Device(server, -1, ",\"PresentationId\":99"), server.Api);
+            const string notFound = "E/Serilog: GET '\"presentations/99\"' System.Net.Http.HttpRequestException";
+            app.Screen("--- screen: PreviewerActivity ---");
+
+            // The stored token is unknown to the server: the first ask logs in again, then gets 404.
+            Wait.Until(() => app.Log.Contains(notFound), "the previewer asking for the missing presentation");
+            var token = (string)Settings(app)["Token"];
+            Wait.Until(() => app.Log.Split(notFound).Length > 3, "the previewer asking again");
+            Assert.NotEqual("old", token);
+            Assert.Equal(token, (string)Settings(app)["Token"]);
+        }
     }
 }

@@ -162,6 +162,15 @@ namespace Tests
         }
         public string Log => File.ReadAllText(Path.Combine(Files, "logcat.txt"));
 
+        /// <summary>Asks for the screen and returns it, once it is printed.</summary>
+        public string Show()
+        {
+            var from = Output.Length;
+            Send("show");
+            Wait.Until(() => Output.IndexOf("--- end ---", from, StringComparison.Ordinal) >= 0, "the screen");
+            return Output.Substring(from);
+        }
+
         /// <summary>Waits for a screen that shows the text, asking for the screen again meanwhile.</summary>
         public string Screen(string text, int seconds = 30) => WaitFor(text, seconds, "show");
     }

@@ -77,6 +77,14 @@ namespace Tests
 
             server.Write("devdata.json", server.File("devdata.json").Replace("\"version\": 1", "\"version\": 2").Replace("Dev build 1", "Dev build 2"));
             app.Screen("TextView \"Dev build 2\"");
+
+            // A failed request keeps what is shown, with no error on the screen.
+            server.Write("devdata.json", "");
+            Wait.Until(() => app.Log.Contains("500 (Internal Server Error)"), "the failed request");
+            app.Send("wait 1.5");
+            var screen = app.Show();
+            Assert.Contains("TextView \"Dev build 2\"", screen);
+            Assert.Contains("TextView #textView \"\"", screen);
             for (var i = 0; i < 5; i++) app.Send("tap ExitClickedBtn");
             app.Screen("--- screen: ChannelPickActivity ---");
         }

@@ -13,8 +13,8 @@ namespace Players.Shared.Api
     public static class ApiClient
     {
         /// <summary>
-        /// Returns default(T) on network, cancellation or parse errors; only non-success responses
-        /// escalate, as UnauthorizedException, so DataProvider can relogin and retry.
+        /// Returns default(T) on network, cancellation, parse or other non-success responses; only
+        /// 401 escalates, as UnauthorizedException, so DataProvider can relogin and retry.
         /// </summary>
         public static async Task<T> Get<T>(this HttpClient Client, string url)
         {
@@ -25,12 +25,14 @@ namespace Players.Shared.Api
             {
                 var response = await Client.GetAsync(url);
 
-                if (!response.IsSuccessStatusCode)
+                if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                 {
-                    // Every non-success status, including 404 and 500, is reported as unauthorized
-                    // and so triggers a relogin and one retry.
+                    // Only 401 triggers a relogin and one retry; other failures, such as 404 and
+                    // 500, are logged below.
                     throw new UnauthorizedException();
                 }
+
+                response.EnsureSuccessStatusCode();
 
                 using (var responseStream = await response.Content.ReadAsStreamAsync())
                 using (var streamReader = new StreamReader(responseStream))
@@ -78,8 +80,7 @@ namespace Players.Shared.Api
             finally
             {
                 sw.Stop();
-                // Elapsed.Milliseconds is only the millisecond component, so 1.25 s logs as 250.
-                Log.Verbose("GET '{Url}' after {Time} ms", url, sw.Elapsed.Milliseconds);
+                Log.Verbose("GET '{Url}' after {Time} ms", url, sw.ElapsedMilliseconds);
             }
         }
 
@@ -103,10 +104,12 @@ namespace Players.Shared.Api
 
                 var response = await Client.PostAsync(url, data);
 
-                if (!response.IsSuccessStatusCode)
+                if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                 {
                     throw new UnauthorizedException();
                 }
+
+                response.EnsureSuccessStatusCode();
 
                 var responseString = await response.Content.ReadAsStringAsync();
 
@@ -138,7 +141,7 @@ namespace Players.Shared.Api
             finally
             {
                 sw.Stop();
-                Log.Verbose("POST '{Url}' after {Time} ms", url, sw.Elapsed.Milliseconds);
+                Log.Verbose("POST '{Url}' after {Time} ms", url, sw.ElapsedMilliseconds);
             }
         }
 
@@ -202,10 +205,12 @@ namespace Players.Shared.Api
             {
                 var response = await Client.DeleteAsync(url);
 
-                if (!response.IsSuccessStatusCode)
+                if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                 {
                     throw new UnauthorizedException();
                 }
+
+                response.EnsureSuccessStatusCode();
 
                 Log.Verbose("DELETE '{Url}' completed", url);
 
@@ -231,7 +236,7 @@ namespace Players.Shared.Api
             finally
             {
                 sw.Stop();
-                Log.Verbose("DELETE '{Url}' after {Time} ms", url, sw.Elapsed.Milliseconds);
+                Log.Verbose("DELETE '{Url}' after {Time} ms", url, sw.ElapsedMilliseconds);
             }
         }
     }

@@ -97,8 +97,11 @@ namespace Players.Shared.Api
         {
             var response = await Get<DevPlayerData>("devplayer/data");
 
-            // Get returns null when the request fails, so this line throws NullReferenceException
-            // in that case; data holds nested JSON as a string.
+            // Get returns null when the request fails, and so does this; data holds nested JSON as
+            // a string.
+            if (response == null)
+                return null;
+
             response.PresentationData = JsonConvert.DeserializeObject<PresentationData>(response.data);
 
             response.PresentationData.duration = response.PresentationData.GetPresentationDuration();

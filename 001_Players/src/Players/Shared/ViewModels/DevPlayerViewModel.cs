@@ -65,7 +65,8 @@ namespace Players.Shared.ViewModels
 
                 var result = await DataProvider.GetDevDataAsync();
 
-                if (result.version != lastVersion)
+                // A failed request gives null, and the data already shown stays.
+                if (result != null && result.version != lastVersion)
                 {
                     this.Data = result;
                     lastVersion = this.Data.version;

@@ -84,8 +84,9 @@ namespace Players.Shared.ViewModels
                 {
                     var data = await DataProvider.GetPresentation(presentationId);
                     
-                    // lastModifiedOn starts at its default value, so the first fetch always loads.
-                    if (data.LastModifiedOn != lastModifiedOn)
+                    // lastModifiedOn starts at its default value, so the first fetch always loads;
+                    // a failed fetch gives null and loads nothing.
+                    if (data != null && data.LastModifiedOn != lastModifiedOn)
                     {
                         Data = data;
                         lastModifiedOn = Data.LastModifiedOn;
