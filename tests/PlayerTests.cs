@@ -53,6 +53,10 @@ namespace Tests
         public void PlayerShowsAPresentationItemsImagesAndGoesOn()
         {
             using var server = new Server();
+            // An image item without media comes first: it is skipped, and the rest is downloaded.
+            var channels = JArray.Parse(server.File("channels.json"));
+            ((JArray)channels[1]["schedules"][0]["playlist"]["items"]).Insert(0, JObject.Parse("{\"type\": 2, \"duration\": 3}"));
+            server.Write("channels.json", channels.ToString());
             using var app = new App(App.Device(server, 2, Quiet), server.Api);
 
             app.Screen("ImageView image=red.png 1920x1080");

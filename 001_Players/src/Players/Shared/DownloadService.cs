@@ -75,6 +75,7 @@ namespace Players.Shared
 			IProgress<DownloadProgressInfo> progress = null)
 		{
 			var uri = item.MediaUri;
+			if (string.IsNullOrWhiteSpace(uri)) return System.Threading.Tasks.Task.CompletedTask;
 			// Returns the existing task even if it has finished or failed, so a failed URI is not
 			// retried until the map is cleared.
 			if (images.TryGetValue(uri, out System.Threading.Tasks.Task task)) return task;
@@ -87,6 +88,7 @@ namespace Players.Shared
 			IProgress<DownloadProgressInfo> progress = null)
 		{
 			var uri = item.MediaUri;
+			if (string.IsNullOrWhiteSpace(uri)) return System.Threading.Tasks.Task.CompletedTask;
 			if (videos.TryGetValue(uri, out System.Threading.Tasks.Task task)) return task;
 
 			task = DownloadVideo2(item, progress);
@@ -141,8 +143,7 @@ namespace Players.Shared
 			catch (Exception ex)
 			{
 				sw.Stop();
-				// Deletes the final name, not the temp file.
-				File.Delete(filename);
+				File.Delete(tempname);
 				Serilog.Log.Error(ex, "Error downloading image");
 			}
 		}
@@ -186,7 +187,7 @@ namespace Players.Shared
 			catch (Exception ex)
 			{
 				sw.Stop();
-				File.Delete(filename);
+				File.Delete(tempname);
 				Serilog.Log.Error(ex, "Error downloading video");
 			}
 		}
@@ -210,14 +211,13 @@ namespace Players.Shared
 
 			try
 			{
-				// Always checks the "img" folder whatever folder is passed, and returns 0 on any
-				// error.
-				var isDownloaded = IsFileDownloaded(filename, "img");
+				// Returns 0 on any error, or when the length is not sent.
+				var isDownloaded = IsFileDownloaded(filename, folder);
 				if (isDownloaded)
 					return 0;
 
-				using (var stream = await Client.GetStreamAsync(uri))
-					return stream.Length;
+				using (var response = await Client.GetAsync(uri, HttpCompletionOption.ResponseHeadersRead))
+					return response.EnsureSuccessStatusCode().Content.Headers.ContentLength ?? 0;
 			}
 			catch { return 0; }
 		}
@@ -354,55 +354,61 @@ namespace Players.Shared
 			var iv = 0;
 
 			var total = 0;
-			while (true)
+			try
 			{
-				PlaylistCacheMediaItem img = null;
-				PlaylistCacheMediaItem vid = null;
-
-				// Counts are re-read on every pass because other callers may append items while
-				// downloads run.
-				lock (_lock)
+				while (true)
 				{
-					ic = _images.Count;
-					iv = _videos.Count;
-					total = ic + iv;
+					PlaylistCacheMediaItem img = null;
+					PlaylistCacheMediaItem vid = null;
 
-					// All queued images are handled before any video, including images added
-					// mid-run.
-					if (i < _images.Count)
-						img = _images[i];
-				}
+					// Counts are re-read on every pass because other callers may append items while
+					// downloads run.
+					lock (_lock)
+					{
+						ic = _images.Count;
+						iv = _videos.Count;
+						total = ic + iv;
 
-				if (img != null)
-				{
-					info?.SendInfo($"Downloading image {img.Name} {i + 1}/{ic}");
-					await DownloadImage(img, fileProgress);
-					// Overall percent uses the current total, e.g. item 3 of 4 gives 75; it can
-					// drop when more items are queued.
+						// All queued images are handled before any video, including images added
+						// mid-run.
+						if (i < _images.Count)
+							img = _images[i];
+					}
+
+					if (img != null)
+					{
+						info?.SendInfo($"Downloading image {img.Name} {i + 1}/{ic}");
+						await DownloadImage(img, fileProgress);
+						// Overall percent uses the current total, e.g. item 3 of 4 gives 75; it can
+						// drop when more items are queued.
+						progress?.Report(++current * 100 / total);
+						i++;
+						continue;
+					}
+
+					lock (_lock)
+					{
+						if (j < _videos.Count)
+							vid = _videos[j];
+					}
+
+					// Stops when no image or video is left at the current indexes; the queues are
+					// never emptied, so processed items stay listed.
+					if (vid == null)
+						break;
+
+					info?.SendInfo($"Downloading video {vid.Name} {j + 1}/{iv}");
+					await DownloadVideo(vid, fileProgress);
 					progress?.Report(++current * 100 / total);
-					i++;
-					continue;
+					j++;
 				}
-
-				lock (_lock)
-				{
-					if (j < _videos.Count)
-						vid = _videos[j];
-				}
-
-				// Stops when no image or video is left at the current indexes; the queues are
-				// never emptied, so processed items stay listed.
-				if (vid == null)
-					break;
-
-				info?.SendInfo($"Downloading video {vid.Name} {j + 1}/{iv}");
-				await DownloadVideo(vid, fileProgress);
-				progress?.Report(++current * 100 / total);
-				j++;
 			}
-
-			lock (_lock)
-				_isDownloading = false;
+			finally
+			{
+				// Reset even when a download throws, so later callers can start the loop again.
+				lock (_lock)
+					_isDownloading = false;
+			}
 		}
 
 		/// <summary>
@@ -431,12 +437,12 @@ namespace Players.Shared
 
 		internal static bool IsVideoDownloaded(string uri)
 		{
-			return File.Exists(GetVideoPath(uri));
+			return !string.IsNullOrWhiteSpace(uri) && File.Exists(GetVideoPath(uri));
 		}
 
 		internal static bool IsImageDownloaded(string uri)
 		{
-			return File.Exists(GetImagePath(uri));
+			return !string.IsNullOrWhiteSpace(uri) && File.Exists(GetImagePath(uri));
 		}
 
 		/// <summary>
