@@ -39,7 +39,9 @@ namespace Tests
         public void PlayerPlaysFromItsCacheWhenTheServerIsGone()
         {
             var server = new Server();
-            var home = App.Device(server, 1, Quiet);
+            var home = App.Device(server, 1, Polling);
+            // A cache that can't be played is replaced from the server.
+            File.WriteAllText(Path.Combine(home, "Documents", "channel.1.txt"), "{\"Items\":[{\"Id\":1}]}");
             using (var online = new App(home, server.Api))
                 online.Screen("ImageView image=red.png");
             server.Dispose();
@@ -79,6 +81,15 @@ namespace Tests
 
             app.Screen("VideoView #exoVideoView video=clip.mp4 playing");
             Assert.Contains("\"playlistCacheVersion\":2", File.ReadAllText(Path.Combine(app.Files, "channel.2.txt")).Replace(" ", ""), System.StringComparison.OrdinalIgnoreCase);
+
+            // The server fails to give the next version (an item without a duration): what was
+            // loaded plays on.
+            playlist["version"] = 3;
+            playlist["items"] = JArray.Parse("[{\"type\": 3, \"media\": \"clip.mp4\"}]");
+            server.Write("channels.json", channels.ToString());
+            Wait.Until(() => app.Log.Contains("Schedule for channel 2 is null"), "the failed fetch");
+            var failed = app.Log.Length;
+            Wait.Until(() => app.Log.Substring(failed).Contains("Replaying playlist: 21"), "the loaded playlist played again");
         }
 
         [Fact]

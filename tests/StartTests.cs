@@ -29,8 +29,8 @@ namespace Tests
         public void AppRestartsAfterAnExceptionEscapesOnTheUiThread()
         {
             var home = Paths.NewFolder();
-            File.WriteAllText(Path.Combine(home, "Documents", "settings.json"), "{\"IsLoggedIn\":true,\"DeviceId\":1,\"ChannelId\":1,\"Token\":\"x\"}");
-            File.WriteAllText(Path.Combine(home, "Documents", "channel.1.txt"), "{\"Items\":[{\"Id\":1}]}");
+            // A playlist timer of no period can't be made: the player's start throws.
+            File.WriteAllText(Path.Combine(home, "Documents", "settings.json"), "{\"IsLoggedIn\":true,\"DeviceId\":1,\"ChannelId\":1,\"Token\":\"x\",\"PlaylistFrequency\":0}");
 
             using (var crashed = new App(home))
                 Assert.Equal(2, crashed.WaitForExit());
@@ -40,7 +40,7 @@ namespace Tests
                 restarted.WaitForExit();
             var log = File.ReadAllText(Path.Combine(home, "Documents", "logcat.txt"));
             Assert.Contains("I/Toast: App restarted after crash", log);
-            Assert.Contains("Recovering after crash: \"System.NullReferenceException", log);
+            Assert.Contains("Recovering after crash: \"System.ArgumentException", log);
         }
 
         [Theory]

@@ -116,8 +116,9 @@ namespace Players.Shared.ViewModels
 
 
         /// <summary>
-        /// A cache file takes precedence, and its media is downloaded again before playback. Only
-        /// FileNotFoundException is caught here, so a JSON or download error reaches Start.
+        /// A cache file takes precedence, and its media is downloaded again before playback. An
+        /// error is logged, so Start still runs the timer and a fetched schedule can replace a bad
+        /// cache.
         /// </summary>
         private async Task LoadScheduleData()
         {
@@ -141,10 +142,10 @@ namespace Players.Shared.ViewModels
                     await FetchSchedule();
                 }
             }
-            catch (FileNotFoundException fnfe)
+            catch (Exception ex)
             {
-                playlistPlayer.LogAndAlert(fnfe);
-                Log.Error(fnfe, "Error loading downloaded schedule");
+                playlistPlayer.LogAndAlert(ex);
+                Log.Error(ex, "Error loading downloaded schedule");
             }
             finally
             {
@@ -161,10 +162,11 @@ namespace Players.Shared.ViewModels
             {
                 isFetching = true;
                 // Without force, this only fetches when no schedule is loaded yet.
+                SchedulesForChannel schedule;
                 if (_scheduleForChannel == null || force)
                 {
                     IsDownloading = true;
-                    _scheduleForChannel = await DownloadSchedule();
+                    schedule = await DownloadSchedule();
                 }
                 else
                 {
@@ -172,25 +174,26 @@ namespace Players.Shared.ViewModels
                 }
 
                 // A failed download returns a SchedulesForChannel with null Items, so it stops at
-                // the next check and the cache file stays as it was.
-                if (_scheduleForChannel == null)
+                // the next check, and the loaded schedule and the cache file stay as they were.
+                if (schedule == null)
                 {
                     Log.Warning("Schedule for channel {Channel} is null", channelId);
                     return;
                 }
 
-                if (_scheduleForChannel.Items is null)
+                if (schedule.Items is null)
                 {
                     Log.Warning("Schedule for channel {Channel} is missing", channelId);
                     return;
                 }
 
-                if (!_scheduleForChannel.Items.Any())
+                if (!schedule.Items.Any())
                 {
                     Log.Warning("Schedule for channel {Channel} is empty", channelId);
                     return;
                 }
-                
+
+                _scheduleForChannel = schedule;
                 var json = JsonConvert.SerializeObject(_scheduleForChannel, Formatting.None);
 
                 var filename = ChannelFileName(channelId);
@@ -247,7 +250,11 @@ namespace Players.Shared.ViewModels
             }
         }
 
-        private void PlaylistTimerOnTick(object sender, System.Timers.ElapsedEventArgs e)
+        /// <summary>
+        /// The check runs on the UI thread, where items complete and schedules are set, as the queue
+        /// is only changed there.
+        /// </summary>
+        private void PlaylistTimerOnTick(object sender, System.Timers.ElapsedEventArgs e) => Helpers.RunOnUIThread(() =>
         {
             // A tick that overlaps one still running is skipped.
             if (isCheckingPlaylist)
@@ -270,7 +277,7 @@ namespace Players.Shared.ViewModels
             {
                 isCheckingPlaylist = false;
             }
-        }
+        });
 
         internal void Stop()
         {
