@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -90,6 +91,30 @@ namespace Tests
             Wait.Until(() => app.Log.Contains("Schedule for channel 2 is null"), "the failed fetch");
             var failed = app.Log.Length;
             Wait.Until(() => app.Log.Substring(failed).Contains("Replaying playlist: 21"), "the loaded playlist played again");
+        }
+
+        [Fact]
+        public void FailedVideoIsReportedByItsNameAndVideosPlayAgainAfterLeaving()
+        {
+            using var server = new Server();
+            server.Write("channels.json", @"[{""id"": 5, ""name"": ""Hall"", ""schedules"": [{""id"": 5, ""playlist"": {""id"": 51, ""name"": ""Clips"", ""version"": 1, ""items"": [
+                {""type"": 3, ""media"": ""bad.mp4"", ""duration"": 3}, {""type"": 3, ""media"": ""clip.mp4"", ""duration"": 60}]}}]}]");
+            using var app = new App(App.Device(server, 5, Quiet), server.Api);
+            app.Screen("VideoView #exoVideoView video=clip.mp4 playing");
+            Wait.Until(() => server.File("videoerrors.jsonl") != "", "the failed video reported");
+            Assert.Contains("bad.mp4", server.File("videoerrors.jsonl"));
+            Assert.DoesNotContain("clip.mp4", server.File("videoerrors.jsonl"));
+
+            for (var i = 0; i < 5; i++) app.Send("tap ExitClickedBtn");
+            app.Screen("--- screen: ChannelPickActivity ---");
+            app.Send("pick channelListView 0");
+            app.Send("tap playChannelBtn");
+            app.Screen("--- screen: PlayerActivity ---");
+            app.Screen("VideoView #exoVideoView video=clip.mp4 playing");
+            // Reported once more, by the new screen alone.
+            Wait.Until(() => server.File("videoerrors.jsonl").Split("bad.mp4").Length > 2, "the failed video reported again");
+            Thread.Sleep(1000);
+            Assert.Equal(2, server.File("videoerrors.jsonl").Split("bad.mp4").Length - 1);
         }
 
         [Fact]

@@ -13,6 +13,7 @@ namespace ZenraTix.DS.Droid.Common.Controls
 {
     public class ExoVideoWrapper : IVideoWrapper
     {
+        private static ExoVideoWrapper current;
         private IVideoWrapperOwner owner;
         private string path;
         private VideoView videoView;
@@ -26,7 +27,11 @@ namespace ZenraTix.DS.Droid.Common.Controls
 
             this.videoView = videoView;
             var row = (IPlaybackManager)CrossMediaManager.Current;
-            // The player is shared, so any item failure reports the path this wrapper last set.
+            // The player is shared: only the newest wrapper, whose view it plays in, takes item
+            // failures, and any failure reports the path that wrapper last set.
+            if (current != null)
+                row.MediaItemFailed -= current.Current_MediaItemFailed;
+            current = this;
             row.MediaItemFailed += Current_MediaItemFailed;
             CrossMediaManager.Current.MediaPlayer.VideoView = videoView;
 

@@ -142,7 +142,7 @@ namespace MediaManager
         public static void Init(this IMediaManager mediaManager, Activity activity) { }
     }
 
-    /// <summary>An MP4 file plays in the player's video view; anything else fails on the main looper.</summary>
+    /// <summary>An MP4 file plays in the player's video view; anything else fails, later, on the main looper.</summary>
     class StandInMediaManager : IMediaManager
     {
         public event EventHandler<Media.MediaItemFailedEventArgs> MediaItemFailed;
@@ -152,7 +152,7 @@ namespace MediaManager
         {
             var ok = Host.IsMp4(uri);
             Host.Log(ok ? 'I' : 'E', "ExoPlayer", (ok ? "Playing " : "Source error ") + uri);
-            Host.RunOnUiThread(() =>
+            Host.Post(() =>
             {
                 if (MediaPlayer.VideoView != null) MediaPlayer.VideoView.Playing = ok ? uri : null;
                 if (!ok) MediaItemFailed?.Invoke(this, new Media.MediaItemFailedEventArgs(new Com.Google.Android.Exoplayer2.ExoPlaybackException(0, "Source error")));

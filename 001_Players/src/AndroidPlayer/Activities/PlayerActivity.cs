@@ -344,7 +344,11 @@ namespace AndroidPlayer.Activities
                     {
                         // All videos render through the single exoVideoView taken from the pool.
                         // Because of that, visibility is switched on and off rather than views
-                        // being created.
+                        // being created, and a video in the next host is only set up when its
+                        // slide ends, so a video still playing keeps its file and size.
+                        if (host == nextHost && transitionOut == null)
+                            break;
+
                         currentVideoView = Pools.VideoViewPool.Get(exoVideoView);
 
                         currentVideoView.SetVideoPath(Players.Shared.DownloadService.GetVideoPath(mediaItem.MediaUri));
@@ -435,6 +439,9 @@ namespace AndroidPlayer.Activities
             // already cleared it.
             if (transitionOut == null) // means the animation had been already interrupted
                 return;
+            // While transitionOut is still set, SetItem sets up a video that has slid in.
+            if (nextItem.Type == MediaItemType.Video)
+                SetItem(nextHost, nextItem);
             transitionOut = null;
 
             currentHost.Animation = null;

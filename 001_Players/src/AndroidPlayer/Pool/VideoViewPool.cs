@@ -14,8 +14,7 @@ public class VideoViewPool : Pool<Context, IVideoWrapper>
 }
 
 /// <summary>
-/// Keeps one wrapper for the whole process. Later calls return it and ignore the videoView passed
-/// in.
+/// Keeps one wrapper, made anew when another videoView is passed in (a new player screen).
 /// </summary>
 public class ExoVideoPool
 {
@@ -24,7 +23,7 @@ public class ExoVideoPool
     internal IVideoWrapper Get(VideoView videoView)
     {
         var wrapper = videoWrapper;
-        var oldwrapper = wrapper ?? new ExoVideoWrapper(videoView);
+        var oldwrapper = wrapper?.Control == videoView ? wrapper : new ExoVideoWrapper(videoView);
 
         videoWrapper = oldwrapper;
 
