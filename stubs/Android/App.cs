@@ -250,8 +250,19 @@ namespace Android.Content
 
         public bool GetBooleanExtra(string name, bool defaultValue) => Extras.TryGetValue(name, out var v) ? bool.Parse(v) : defaultValue;
         public string GetStringExtra(string name) => Extras.GetValueOrDefault(name);
-        public Intent AddFlags(ActivityFlags flags) => this;
-        public Intent SetFlags(ActivityFlags flags) => this;
+        internal ActivityFlags Flags { get; private set; }
+
+        public Intent AddFlags(ActivityFlags flags)
+        {
+            Flags |= flags;
+            return this;
+        }
+
+        public Intent SetFlags(ActivityFlags flags)
+        {
+            Flags = flags;
+            return this;
+        }
 
         public Intent SetDataAndType(Android.Net.Uri data, string type)
         {
@@ -326,7 +337,13 @@ namespace Android.App
 
         public void RunOnUiThread(Action action) => Host.RunOnUiThread(action);
 
-        public void Finish() => Host.Activities.Remove(this);
+        public void Finish()
+        {
+            if (Host.Activities.Remove(this))
+                OnDestroy();
+        }
+
+        protected virtual void OnDestroy() { }
 
         public virtual void OnBackPressed() => Finish();
 

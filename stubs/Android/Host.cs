@@ -181,6 +181,10 @@ namespace Android.StandIn
             }
             Post(() =>
             {
+                // ClearTop finishes the activity's running instance and all above it; a new one is made.
+                var at = intent.Flags.HasFlag(ActivityFlags.ClearTop) ? Activities.FindLastIndex(a => a.GetType() == intent.Component) : -1;
+                if (at >= 0)
+                    Activities.Skip(at).Reverse().ToList().ForEach(a => a.Finish());
                 var activity = (Activity)Activator.CreateInstance(intent.Component);
                 activity.Intent = intent;
                 Activities.Add(activity);

@@ -184,6 +184,15 @@ namespace AndroidPlayer.Activities
 
       
         /// <summary>
+        /// The view model is stopped however the screen ends, not only by the five exit taps.
+        /// </summary>
+        protected override void OnDestroy()
+        {
+            vm?.Stop();
+            base.OnDestroy();
+        }
+
+        /// <summary>
         /// Left empty so Back cannot leave the fullscreen preview.
         /// </summary>
         public override void OnBackPressed()
@@ -404,6 +413,15 @@ namespace AndroidPlayer.Activities
         }
 
         /// <summary>
+        /// A channel picker that has ended, as at logout, no longer answers messages.
+        /// </summary>
+        protected override void OnDestroy()
+        {
+            Messenger.Default.Unregister(this);
+            base.OnDestroy();
+        }
+
+        /// <summary>
         /// Runs on every keystroke, so UpdateName is called once per character typed.
         /// </summary>
         private async void deviceNameText_Changed(object sender, Android.Text.TextChangedEventArgs e)
@@ -536,6 +554,15 @@ namespace AndroidPlayer.Activities
                 StartActivity(typeof(ChannelPickActivity));
                 EventLoop.Start();
             });
+        }
+
+        /// <summary>
+        /// A login screen that has ended no longer answers a later login.
+        /// </summary>
+        protected override void OnDestroy()
+        {
+            Messenger.Default.Unregister(this);
+            base.OnDestroy();
         }
 
         private async void Btn_Click(object sender, EventArgs e)

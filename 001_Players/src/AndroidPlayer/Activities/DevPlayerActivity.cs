@@ -52,6 +52,15 @@ namespace AndroidPlayer.Activities
         }
 
         /// <summary>
+        /// The view model is stopped however the screen ends, not only by the five exit taps.
+        /// </summary>
+        protected override void OnDestroy()
+        {
+            vm?.Stop();
+            base.OnDestroy();
+        }
+
+        /// <summary>
         /// Back is deliberately ignored, so the only way out is the five-tap exit button.
         /// </summary>
         public override void OnBackPressed()

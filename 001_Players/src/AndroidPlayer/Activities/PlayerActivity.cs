@@ -226,6 +226,15 @@ namespace AndroidPlayer.Activities
             base.OnBackPressed();
         }
 
+        /// <summary>
+        /// The view model is stopped however the screen ends, not only by Back or the exit taps.
+        /// </summary>
+        protected override void OnDestroy()
+        {
+            vm?.Stop();
+            base.OnDestroy();
+        }
+
         private void ExitPlayer()
         {
             vm.Stop();
