@@ -17,6 +17,7 @@ namespace Players.Shared
        private static int _channelId;
         private static List<GetChannelPlaylistVersionResponse> _lastVersions;
         private static bool _isFetching;
+        private static readonly object _lock = new object();
         private static Timer _timer;
         private static DateTime _lastUpdate;
 
@@ -74,8 +75,11 @@ namespace Players.Shared
         private static async Task GetDeviceInfo()
         {
             if (Settings.Default.DeviceId == 0) return;
-            if (_isFetching) return;
-            _isFetching = true;
+            lock (_lock)
+            {
+                if (_isFetching) return;
+                _isFetching = true;
+            }
 
             if (_channelId != Settings.Default.ChannelId)
             {
@@ -96,7 +100,10 @@ namespace Players.Shared
                     _lastUpdate = DateTime.UtcNow;
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Serilog.Log.Error(ex, "Error in event loop");
+            }
 
             finally
             {

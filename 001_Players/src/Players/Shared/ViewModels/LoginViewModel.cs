@@ -76,8 +76,9 @@ namespace Players.Shared.ViewModels
                     return;
                 }
 
+                // A failed registration leaves no device id; picking a channel registers again.
                 var register = await Device.RegisterDevice(null, null);
-                Settings.Default.DeviceId = register.Id;
+                Settings.Default.DeviceId = register?.Id ?? 0;
 
                 Settings.Default.IsLoggedIn = true;
                 Settings.Default.Token = token.access_token;
