@@ -105,7 +105,6 @@ namespace Players.Shared
 			IProgress<DownloadProgressInfo> progress = null)
 		{
 			var uri = item.MediaUri;
-			if (string.IsNullOrWhiteSpace(uri)) return;
 
 			var sw = new Stopwatch();
 			sw.Start();
@@ -152,7 +151,6 @@ namespace Players.Shared
 			IProgress<DownloadProgressInfo> progress = null)
 		{
 			var uri = item.MediaUri;
-			if (string.IsNullOrWhiteSpace(uri)) return;
 
 			var sw = new Stopwatch();
 			sw.Start();
