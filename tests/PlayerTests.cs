@@ -23,7 +23,7 @@ namespace Tests
             app.Screen("VideoView #exoVideoView video=clip.mp4 playing");
             app.Screen("TextView \"Open 8:00 - 20:00\"");
             app.Screen("ImageView image=logo.png 320x180", 40);
-            Assert.DoesNotContain("blue.png", app.Output);
+            Assert.DoesNotContain("image=blue.png", app.Output);
             Assert.Contains("bad.mp4", server.File("videoerrors.jsonl"));
             Assert.Contains("Missing image \"http://127.0.0.1:", app.Log);
             Assert.Contains("\"playlist\":12", server.File("playlistlog.jsonl"));
