@@ -49,6 +49,11 @@ namespace Tests
             using var server = new Server();
             using var app = new App(App.Device(server, -1), server.Api);
             app.Screen("[1] Opening hours");
+            // A picker that was left and opened again leaves one previewer to exit from (end of test).
+            app.Send("back");
+            app.Send("pick channelListView 2");
+            app.Send("tap playChannelBtn");
+            app.Screen("[1] Opening hours");
 
             app.Send("tap selectPresentation");
             app.Screen("dialog: Warning: Please pick presentation [OK]");

@@ -128,6 +128,15 @@ namespace AndroidPlayer.Activities
             progressBar.Visibility = ViewStates.Invisible;
         }
 
+        /// <summary>
+        /// A presentation picker that has ended no longer answers messages, so a later picker
+        /// opens one previewer, not two.
+        /// </summary>
+        protected override void OnDestroy()
+        {
+            Messenger.Default.Unregister(this);
+            base.OnDestroy();
+        }
 
     }
 
