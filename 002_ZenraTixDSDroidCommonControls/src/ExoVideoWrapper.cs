@@ -26,13 +26,13 @@ namespace ZenraTix.DS.Droid.Common.Controls
             CrossMediaManager.Current.MediaPlayer.ShowPlaybackControls = false;
 
             this.videoView = videoView;
-            var row = (IPlaybackManager)CrossMediaManager.Current;
+            var playbackManager = (IPlaybackManager)CrossMediaManager.Current;
             // The player is shared: only the newest wrapper, whose view it plays in, takes item
             // failures, and any failure reports the path that wrapper last set.
             if (current != null)
-                row.MediaItemFailed -= current.Current_MediaItemFailed;
+                playbackManager.MediaItemFailed -= current.Current_MediaItemFailed;
             current = this;
-            row.MediaItemFailed += Current_MediaItemFailed;
+            playbackManager.MediaItemFailed += Current_MediaItemFailed;
             CrossMediaManager.Current.MediaPlayer.VideoView = videoView;
 
             FixScale();

@@ -11,7 +11,7 @@ namespace ZenraTix.DS.Droid.Common.Controls
         /// <summary>
         /// Only sets the file; playback begins on Start.
         /// </summary>
-        void SetVideoPath(string v);
+        void SetVideoPath(string path);
 
         void SetOwner(IVideoWrapperOwner owner);
     }

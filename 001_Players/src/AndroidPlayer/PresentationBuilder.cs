@@ -274,16 +274,16 @@ namespace AndroidPlayer
                         var distance = o.animations.entry.properties?.distance ?? 100;
 
                         TranslateAnimation? anim = null;
-                        float deltaX;
+                        float delta;
 
                         switch (direction)
                         {
                             case AnimationDirection.left:
                                 {
-                                    deltaX = (float)(distance * xscale);
+                                    delta = (float)(distance * xscale);
                                     // The object ends translated by the distance from its placed
                                     // position, held there by FillAfter.
-                                    anim = new TranslateAnimation(0, deltaX, 0, 0)
+                                    anim = new TranslateAnimation(0, delta, 0, 0)
                                     {
                                         StartOffset = (long)delay.TotalMilliseconds,
                                         Duration = (long)duration.TotalMilliseconds,
@@ -295,8 +295,8 @@ namespace AndroidPlayer
                                 }
                             case AnimationDirection.right:
                                 {
-                                    deltaX = (float)(distance * xscale);
-                                    anim = new TranslateAnimation(0, -deltaX, 0, 0)
+                                    delta = (float)(distance * xscale);
+                                    anim = new TranslateAnimation(0, -delta, 0, 0)
                                     {
                                         StartOffset = (long)delay.TotalMilliseconds,
                                         Duration = (long)duration.TotalMilliseconds,
@@ -308,8 +308,8 @@ namespace AndroidPlayer
                                 }
                             case AnimationDirection.top:
                                 {
-                                    deltaX = (float)(distance * yscale);
-                                    anim = new TranslateAnimation(0, 0, 0, deltaX)
+                                    delta = (float)(distance * yscale);
+                                    anim = new TranslateAnimation(0, 0, 0, delta)
                                     {
                                         StartOffset = (long)delay.TotalMilliseconds,
                                         Duration = (long)duration.TotalMilliseconds,
@@ -321,8 +321,8 @@ namespace AndroidPlayer
                                 }
                             case AnimationDirection.bottom:
                                 {
-                                    deltaX = (float)(distance * yscale);
-                                    anim = new TranslateAnimation(0, 0, 0, -deltaX)
+                                    delta = (float)(distance * yscale);
+                                    anim = new TranslateAnimation(0, 0, 0, -delta)
                                     {
                                         StartOffset = (long)delay.TotalMilliseconds,
                                         Duration = (long)duration.TotalMilliseconds,
@@ -409,15 +409,15 @@ namespace AndroidPlayer
                     {
                         var direction = o.animations.exit.properties?.direction ?? AnimationDirection.left;
                         var distance = o.animations.exit.properties?.distance ?? 100;
-                        float deltaX;
+                        float delta;
 
                         TranslateAnimation? anim = null;
                         switch (direction)
                         {
                             case AnimationDirection.left:
                                 {
-                                    deltaX = (float)(distance * xscale);
-                                    anim = new TranslateAnimation(0, -deltaX, 0, 0)
+                                    delta = (float)(distance * xscale);
+                                    anim = new TranslateAnimation(0, -delta, 0, 0)
                                     {
                                         StartOffset = (long)delay.TotalMilliseconds,
                                         Duration = (long)duration.TotalMilliseconds,
@@ -429,8 +429,8 @@ namespace AndroidPlayer
                                 }
                             case AnimationDirection.right:
                                 {
-                                    deltaX = (float)(distance * xscale);
-                                    anim = new TranslateAnimation(0, deltaX, 0, 0)
+                                    delta = (float)(distance * xscale);
+                                    anim = new TranslateAnimation(0, delta, 0, 0)
                                     {
                                         StartOffset = (long)delay.TotalMilliseconds,
                                         Duration = (long)duration.TotalMilliseconds,
@@ -442,8 +442,8 @@ namespace AndroidPlayer
                                 }
                             case AnimationDirection.top:
                                 {
-                                    deltaX = (float)(distance * yscale);
-                                    anim = new TranslateAnimation(0, 0, 0, -deltaX)
+                                    delta = (float)(distance * yscale);
+                                    anim = new TranslateAnimation(0, 0, 0, -delta)
                                     {
                                         StartOffset = (long)delay.TotalMilliseconds,
                                         Duration = (long)duration.TotalMilliseconds,
@@ -455,8 +455,8 @@ namespace AndroidPlayer
                                 }
                             case AnimationDirection.bottom:
                                 {
-                                    deltaX = (float)(distance * yscale);
-                                    anim = new TranslateAnimation(0, 0, 0, deltaX)
+                                    delta = (float)(distance * yscale);
+                                    anim = new TranslateAnimation(0, 0, 0, delta)
                                     {
                                         StartOffset = (long)delay.TotalMilliseconds,
                                         Duration = (long)duration.TotalMilliseconds,

@@ -105,12 +105,12 @@ namespace AndroidPlayer
                 {
                     File file = new File(uri.ToString().Replace("file://", ""));
                     // The authority must match a provider declared as PackageName + ".provider".
-                    Uri test = FileProvider.GetUriForFile(Application.Context, Application.Context.PackageName + ".provider", file);
-                    Intent install = new Intent(Intent.ActionView, test);
+                    Uri contentUri = FileProvider.GetUriForFile(Application.Context, Application.Context.PackageName + ".provider", file);
+                    Intent install = new Intent(Intent.ActionView, contentUri);
                     install.SetFlags(ActivityFlags.NewTask);
                     install.PutExtra("android.intent.extra.NOT_UNKNOWN_SOURCE", true);
                     install.AddFlags(ActivityFlags.GrantReadUriPermission);
-                    install.SetDataAndType(test, "application/vnd.android.package-archive");
+                    install.SetDataAndType(contentUri, "application/vnd.android.package-archive");
                     activity.StartActivity(install);
                 }
 

@@ -16,25 +16,25 @@ public class GradientDrawablePool : Pool<Context, GradientDrawable>
     /// </summary>
     public GradientDrawable Get(Context context, string type, int[] colors)
     {
-        var view = base.Get(context);
-        if (view == null)
+        var drawable = base.Get(context);
+        if (drawable == null)
         {
             throw new ArgumentNullException("gradientDrawable");
         }
 
         if (type == "rect")
         {
-            view.SetColors(colors);
-            view.SetShape(ShapeType.Rectangle);
+            drawable.SetColors(colors);
+            drawable.SetShape(ShapeType.Rectangle);
             // Resets corners in case the drawable was reused from a shape with rounded corners.
-            view.SetCornerRadii(new float[] { 0, 0, 0, 0, 0, 0, 0, 0 });
+            drawable.SetCornerRadii(new float[] { 0, 0, 0, 0, 0, 0, 0, 0 });
         }
         else if (type == "circle")
         {
-            view.SetColors(colors);
-            view.SetShape(ShapeType.Oval);
+            drawable.SetColors(colors);
+            drawable.SetShape(ShapeType.Oval);
         }
 
-        return view;
+        return drawable;
     }
 }

@@ -10,7 +10,7 @@ namespace AndroidPlayer.Pool;
 
 public class ImageViewPool : Pool<Context, ImageView>
 {
-    public ImageViewPool(Func<Context, ImageView> fun) : base(fun)
+    public ImageViewPool(Func<Context, ImageView> factory) : base(factory)
     {
     }
 

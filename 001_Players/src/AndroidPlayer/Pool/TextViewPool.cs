@@ -11,7 +11,7 @@ namespace AndroidPlayer.Pool;
 
 public class TextViewPool : Pool<Context, TextView>
 {
-    public TextViewPool(Func<Context, TextView> fun) : base(fun)
+    public TextViewPool(Func<Context, TextView> factory) : base(factory)
     {
     }
 

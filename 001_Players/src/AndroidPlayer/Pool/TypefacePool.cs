@@ -14,16 +14,16 @@ public class TypefacePool
     /// <summary>
     /// Not synchronised, so it should be called from one thread only.
     /// </summary>
-    public static Typeface Get(string arg)
+    public static Typeface Get(string path)
     {
-        if (_typefaces.TryGetValue(arg, out Typeface callback))
+        if (_typefaces.TryGetValue(path, out Typeface typeface))
         {
-            return callback;
+            return typeface;
         }
 
-        callback = Typeface.CreateFromAsset(Application.Context.Assets, arg);
-        _typefaces.Add(arg, callback);
+        typeface = Typeface.CreateFromAsset(Application.Context.Assets, path);
+        _typefaces.Add(path, typeface);
 
-        return callback;
+        return typeface;
     }
 }

@@ -22,11 +22,10 @@ public class ExoVideoPool
 
     internal IVideoWrapper Get(VideoView videoView)
     {
-        var wrapper = videoWrapper;
-        var oldwrapper = wrapper?.Control == videoView ? wrapper : new ExoVideoWrapper(videoView);
+        var wrapper = videoWrapper?.Control == videoView ? videoWrapper : new ExoVideoWrapper(videoView);
 
-        videoWrapper = oldwrapper;
+        videoWrapper = wrapper;
 
-        return oldwrapper;
+        return wrapper;
     }
 }

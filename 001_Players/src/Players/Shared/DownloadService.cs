@@ -80,7 +80,7 @@ namespace Players.Shared
 			// retried until the map is cleared.
 			if (images.TryGetValue(uri, out System.Threading.Tasks.Task task)) return task;
 
-			task = DownloadImage2(item, progress);
+			task = DownloadImageFile(item, progress);
 			images.Add(uri, task);
 			return task;
 		}
@@ -91,7 +91,7 @@ namespace Players.Shared
 			if (string.IsNullOrWhiteSpace(uri)) return System.Threading.Tasks.Task.CompletedTask;
 			if (videos.TryGetValue(uri, out System.Threading.Tasks.Task task)) return task;
 
-			task = DownloadVideo2(item, progress);
+			task = DownloadVideoFile(item, progress);
 			videos.Add(uri, task);
 
 			return task;
@@ -101,7 +101,7 @@ namespace Players.Shared
 		/// Writes to a "~"-prefixed temp file and renames it only after the copy completes, so a
 		/// file under the final name is always complete.
 		/// </summary>
-		private static async System.Threading.Tasks.Task DownloadImage2(PlaylistCacheMediaItem item,
+		private static async System.Threading.Tasks.Task DownloadImageFile(PlaylistCacheMediaItem item,
 			IProgress<DownloadProgressInfo> progress = null)
 		{
 			var uri = item.MediaUri;
@@ -147,7 +147,7 @@ namespace Players.Shared
 			}
 		}
 
-		private static async System.Threading.Tasks.Task DownloadVideo2(PlaylistCacheMediaItem item,
+		private static async System.Threading.Tasks.Task DownloadVideoFile(PlaylistCacheMediaItem item,
 			IProgress<DownloadProgressInfo> progress = null)
 		{
 			var uri = item.MediaUri;
@@ -155,12 +155,12 @@ namespace Players.Shared
 			var sw = new Stopwatch();
 			sw.Start();
 
-			var img = System.IO.Path.Combine(CachePath, "video");
-			if (!Directory.Exists(img))
-				Directory.CreateDirectory(img);
+			var video = System.IO.Path.Combine(CachePath, "video");
+			if (!Directory.Exists(video))
+				Directory.CreateDirectory(video);
 
-			var tempname = Path.Combine(img, "~" + Path.GetFileName(uri));
-			var filename = Path.Combine(img, Path.GetFileName(uri));
+			var tempname = Path.Combine(video, "~" + Path.GetFileName(uri));
+			var filename = Path.Combine(video, Path.GetFileName(uri));
 			try
 			{
 				var isDownloaded = IsFileDownloaded(filename, "video");
@@ -201,11 +201,11 @@ namespace Players.Shared
 
 		public static async Task<long> EstimateDownloadSize(string uri, string folder)
 		{
-			var img = System.IO.Path.Combine(CachePath, folder);
-			if (!Directory.Exists(img))
-				Directory.CreateDirectory(img);
+			var path = System.IO.Path.Combine(CachePath, folder);
+			if (!Directory.Exists(path))
+				Directory.CreateDirectory(path);
 
-			var filename = Path.Combine(img, Path.GetFileName(uri));
+			var filename = Path.Combine(path, Path.GetFileName(uri));
 
 			try
 			{

@@ -145,7 +145,7 @@ namespace Players.Shared.Api
             }
         }
 
-        public static async Task<T> Post2<T>(this HttpClient Client, string url, object request)
+        public static async Task<T> PostWithoutLogging<T>(this HttpClient Client, string url, object request)
         {
             var sw = new Stopwatch();
             sw.Start();

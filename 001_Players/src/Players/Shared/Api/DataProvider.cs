@@ -148,9 +148,9 @@ namespace Players.Shared.Api
 
         public static async Task<int> LogInfo(DeviceLogRequest request)
         {
-            // Uses Post2, which treats only 401 as unauthorized and logs nothing, so device
+            // Uses PostWithoutLogging, which treats only 401 as unauthorized and logs nothing, so device
             // logging neither relogs on other errors nor produces log traffic of its own.
-            var response = await Post2<int>($"devicelog/log", request);
+            var response = await PostWithoutLogging<int>($"devicelog/log", request);
             return response;
         }
 
@@ -246,16 +246,16 @@ namespace Players.Shared.Api
             }
         }
 
-        public static async Task<T> Post2<T>(string url, object request)
+        public static async Task<T> PostWithoutLogging<T>(string url, object request)
         {
             try
             {
-                return await Client.Post2<T>(url, request);
+                return await Client.PostWithoutLogging<T>(url, request);
             }
             catch (UnauthorizedException)
             {
                 await Relogin();
-                return await Client.Post2<T>(url, request);
+                return await Client.PostWithoutLogging<T>(url, request);
             }
         }
 
