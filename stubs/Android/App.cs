@@ -108,7 +108,7 @@ namespace Android.OS
 
     public class Message : Java.Lang.Object { }
 
-    public enum BuildVersionCodes { Q = 29 }
+    public enum BuildVersionCodes { M = 23, Q = 29 }
 
     public static class Build
     {

@@ -274,7 +274,7 @@ namespace Android.Views
     public enum StatusBarVisibility { Visible = 0, Hidden = 1 }
 
     [Flags]
-    public enum SystemUiFlags { LowProfile = 1 }
+    public enum SystemUiFlags { LowProfile = 1, HideNavigation = 2, Fullscreen = 4, Immersive = 2048 }
 
     [Flags]
     public enum WindowManagerFlags { KeepScreenOn = 128, Fullscreen = 1024 }

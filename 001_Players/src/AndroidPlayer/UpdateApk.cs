@@ -94,7 +94,7 @@ namespace AndroidPlayer
                     return;
                 }
 
-                if ((int)Build.VERSION.SdkInt <= (23))
+                if (Build.VERSION.SdkInt <= BuildVersionCodes.M)
                 {
                     Intent install = new Intent(Intent.ActionView);
                     install.SetFlags(ActivityFlags.ClearTop | ActivityFlags.NewTask);

@@ -41,7 +41,7 @@ namespace AndroidPlayer.Activities
             // Union also drops any name that appears in both lists.
             string[] files = info .Images.Union(info.Videos).ToArray();
 
-            var adapter = new ArrayAdapter<string>(this, 2131165216, files);
+            var adapter = new ArrayAdapter<string>(this, Resource.Layout.listitem, files);
 
             ListView listView = FindViewById<ListView>(Resource.Id.FileList);
 

@@ -617,16 +617,15 @@ namespace AndroidPlayer.Activities
         {
             activity.Window.AddFlags(WindowManagerFlags.Fullscreen);
             activity.Window.AddFlags(WindowManagerFlags.KeepScreenOn);
-            View decorView1 = activity.Window.DecorView;
-            int uiOptions1 = (int)decorView1.SystemUiVisibility;
-            int newUiOptions1 = uiOptions1;
-            // Adds the low-profile, fullscreen, hide-navigation and immersive-sticky system UI
-            // flags on top of the existing ones.
-            newUiOptions1 |= 1;
-            newUiOptions1 |= 4;
-            newUiOptions1 |= 2;
-            newUiOptions1 |= 2048;
-            decorView1.SystemUiVisibility = (StatusBarVisibility)newUiOptions1;
+            View decorView = activity.Window.DecorView;
+            int newUiOptions = (int)decorView.SystemUiVisibility;
+            // Adds the low-profile, fullscreen, hide-navigation and immersive system UI flags on
+            // top of the existing ones.
+            newUiOptions |= (int)SystemUiFlags.LowProfile;
+            newUiOptions |= (int)SystemUiFlags.Fullscreen;
+            newUiOptions |= (int)SystemUiFlags.HideNavigation;
+            newUiOptions |= (int)SystemUiFlags.Immersive;
+            decorView.SystemUiVisibility = (StatusBarVisibility)newUiOptions;
         }
     }
 }
