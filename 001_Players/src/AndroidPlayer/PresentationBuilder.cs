@@ -34,13 +34,13 @@ namespace AndroidPlayer
             {
                 // Example: on 1280x1024, min(80, 113.8) gives ratio 80, so the box is 1280x720
                 // with a 152 px top margin.
-                nativeratio = (float)Math.Min(m.WidthPixels / 16.0f, m.HeightPixels / 9.0f);
+                nativeratio = Math.Min(m.WidthPixels / 16.0f, m.HeightPixels / 9.0f);
                 width = (int)(16 * nativeratio);
                 height = (int)(9 * nativeratio);
             }
             else
             {
-                nativeratio = (float)Math.Min(m.WidthPixels / 9.0f, m.HeightPixels / 16.0f);
+                nativeratio = Math.Min(m.WidthPixels / 9.0f, m.HeightPixels / 16.0f);
                 width = (int)(9 * nativeratio);
                 height = (int)(16 * nativeratio);
             }
@@ -245,7 +245,7 @@ namespace AndroidPlayer
             }
 
             // A negative total delay is clamped to zero.
-            if (delay.TotalSeconds < (double)0)
+            if (delay.TotalSeconds < 0)
             {
                 delay = TimeSpan.Zero;
             }
@@ -387,7 +387,7 @@ namespace AndroidPlayer
                 duration = TimeSpan.FromSeconds(1);
             }
 
-            if (delay.TotalSeconds < (double)0)
+            if (delay.TotalSeconds < 0)
             {
                 delay = TimeSpan.Zero;
             }

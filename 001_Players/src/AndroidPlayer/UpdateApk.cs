@@ -35,7 +35,7 @@ namespace AndroidPlayer
             // A stale file is removed first so the download manager can write to the same name.
             if (file.Exists())
             {
-                bool success = file.Delete();
+                file.Delete();
             }
 
             var apkUrl = "https://zenratix.blob.core.windows.net/android/com.zenratix.player.apk";

@@ -407,7 +407,6 @@ namespace AndroidPlayer.Activities
             var versionText = FindViewById<TextView>(Resource.Id.versionText);
             if (versionText != null)
             {
-                var context = Application.Context;
                 versionText.Text = "v" + Device.Version;
             }
 

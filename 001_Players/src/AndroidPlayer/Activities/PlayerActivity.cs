@@ -440,9 +440,7 @@ namespace AndroidPlayer.Activities
             nextHost.StartAnimation(transitionIn);
             // Awaits the end of the out animation, which includes the start offset, so this
             // resolves roughly after + 2 seconds.
-            var task = transitionOut.StartAsync();
-
-            await task;
+            await transitionOut.StartAsync();
 
             // VideoCanceled cancels transitionOut. This check stops work when a cancelled run has
             // already cleared it.

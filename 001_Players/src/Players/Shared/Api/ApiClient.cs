@@ -57,7 +57,6 @@ namespace Players.Shared.Api
                 if (!ex.Message.Contains("Network is unreachable")
                     && !ex.Message.Contains("Connection reset by peer")
                     && !ex.Message.Contains("HandleError")
-                    && !ex.Message.Contains("Network is unreachable")
                     && !ex.Message.Contains("The operation has timed out."))
                 {
                     Log.Error(ex, "GET '{Url}'", url);
