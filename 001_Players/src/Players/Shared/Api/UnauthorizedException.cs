@@ -3,8 +3,7 @@ using System;
 namespace Players.Shared.Api
 {
     /// <summary>
-    /// Thrown by ApiClient for any non-success status (only 401 in Post2), not just authorization
-    /// failures.
+    /// Thrown by ApiClient when the server answers 401, so DataProvider logs in again and retries.
     /// </summary>
     public class UnauthorizedException : Exception
     {
