@@ -148,8 +148,8 @@ namespace Players.Shared.Api
 
         public static async Task<int> LogInfo(DeviceLogRequest request)
         {
-            // Uses PostWithoutLogging, which treats only 401 as unauthorized and logs nothing, so device
-            // logging neither relogs on other errors nor produces log traffic of its own.
+            // Uses PostWithoutLogging, which treats only 401 as unauthorized and logs nothing, so
+            // device logging neither relogs on other errors nor produces log traffic of its own.
             var response = await PostWithoutLogging<int>($"devicelog/log", request);
             return response;
         }
